@@ -608,8 +608,9 @@ namespace MusicSafe
 
 		private void MainForm_FormClosing(object sender, FormClosingEventArgs e)
 		{
-			// save changes after the drag and drop operation			
-			Program._iPod.SaveChanges();
+			// save changes after the drag and drop operation; none once the iPod was let go
+			if (Program._iPod != null)
+				Program._iPod.SaveChanges();
 		}
 
 		private void removeFromPlaylistToolStripMenuItem_Click(object sender, EventArgs e)
@@ -907,6 +908,7 @@ namespace MusicSafe
 		private void engine_EngineEvent(object sender, EngineEventArgs args)
 		{
 			Console.WriteLine(args.Message);
+			downloadedalbum = ((Engine) sender).downloadedalbum;
 			// Invoke runs the update on the thread that owns the text box. It only returns once
 			// the UI loop processes it, which happens during DoEvents.
 			_albumArtStatusTextBox.Invoke(
@@ -928,7 +930,7 @@ namespace MusicSafe
 					_albumArtStatusTextBox.Text += "Finished!\r\n";
 					if (File.Exists(_albumArtFolderLabel.Text + "\\Folder.jpg"))
 					{
-						_albumArtPictureBox.Image = new Bitmap(_albumArtFolderLabel.Text + "\\Folder.jpg");
+						_albumArtPictureBox.Image = new Bitmap(Path.Combine(_albumArtFolderLabel.Text, "Folder.jpg"));
 						_applyButton.Enabled = true;
 						_downloadedAlbumTitle.Text = downloadedalbum;
 					} // if

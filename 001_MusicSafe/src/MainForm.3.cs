@@ -138,6 +138,7 @@ namespace MusicSafe
                 _savedPlaylistWidth2 = splitContainer1.SplitterDistance;
                 // Closed only on the valid-licence path.
                 ssform.Close();
+                CheckForNewVersion();
             }
             else
             {
@@ -175,7 +176,7 @@ namespace MusicSafe
         {
             WebClient wc = new WebClient();
             wc.Headers.Add("user-agent", "Mozilla/5.0 (Windows; U; Windows NT 6.0; en-US; rv:1.8.1.4) Gecko/20070515 Firefox/2.0.0.4");
-            Uri uri = new Uri("http://203.0.113.10/msversion.html");
+            Uri uri = new Uri(System.Configuration.ConfigurationManager.AppSettings["VersionCheckUrl"]);
 
             try
             {

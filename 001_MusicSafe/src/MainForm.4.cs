@@ -6,7 +6,6 @@ using System.Drawing.Text;
 using SharePodLib;
 using Microsoft.VisualBasic.Compatibility.VB6;
 using Microsoft.DirectX.AudioVideoPlayback;
-using Microsoft.DirectX.DirectDraw;
 using System.Web;
 using System.Drawing.Imaging;
 using Manco.Licensing;

@@ -11,7 +11,6 @@ using Manco.Licensing;
 using System.Drawing;
 using Microsoft.DirectX.AudioVideoPlayback;
 using System.Timers;
-using YAMP;
 using System.Reflection;
 using Microsoft.Win32;
 using MusicSafe;
@@ -68,6 +67,8 @@ namespace MusicSafe
 		public static Font fn;
 
 		private string searchstr = "";
+
+		private DeviceWatcher _deviceWatcher;
 
 		#endregion
 
@@ -344,6 +345,9 @@ namespace MusicSafe
 				IPodBackup.BackupsFolder = Application.StartupPath + "\\backups\\";
 				
 				IPodBackup.EnableBackups = true;
+				_deviceWatcher = new DeviceWatcher();
+				_deviceWatcher.IPodConnected += Device_iPodConnected;
+				_deviceWatcher.IPodDisconnected += Device_iPodDisconnected;
 				LoadTracksInListView();
                 LoadPlaylists();
 				if (_playlistComboBox.Items.Count > 0)

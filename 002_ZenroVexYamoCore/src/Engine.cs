@@ -195,8 +195,17 @@ namespace ZenroVex.Yamo.Core
 			// Number formatting and casing on the worker follow the invariant culture, not the
 			// user's locale.
 			Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
-			// This entry point runs only the album art download, which does its own library scan.
-			DownloadAlbumArt();
+			// The log is YamoLog.txt in the library folder, open while the worker runs.
+			myLog = new StreamWriter(Path.Combine(myOptions.LibraryRoot, "YamoLog.txt"));
+			try
+			{
+				// This entry point runs only the album art download, which does its own library scan.
+				DownloadAlbumArt();
+			}
+			finally
+			{
+				myLog.Close();
+			}
 		}
 
 		
@@ -688,7 +697,7 @@ namespace ZenroVex.Yamo.Core
 						{
 							break;
 						}
-						if(!File.Exists(dirName + "/folder.jpg"))
+						if(!File.Exists(dirName + "/Folder.jpg"))
 						{
 							myDoneRequests.Add(info.Artist + " " + info.Album);
 							Notify(EngineEventType.Message, "Searching cover art for album " + info.Album + "...");

@@ -1,0 +1,10 @@
+namespace ZenroVex.Yamo.Core
+{
+	public enum EngineEventType
+	{
+		Message,
+		Warning,
+		Error,
+		LogMessage
+	}
+}

@@ -1,0 +1,9 @@
+namespace ZenroVex.Yamo.Core
+{
+	public enum FolderType
+	{
+		Album,
+		Artist,
+		Genre
+	}
+}

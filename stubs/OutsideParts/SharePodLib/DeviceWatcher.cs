@@ -1,0 +1,50 @@
+// Stand-in for SharePodLib's device notifications: watches the folder named by IPOD_ROOT.
+using System;
+using System.Threading;
+
+namespace SharePodLib
+{
+    public delegate void IPodConnectedEventHandler(IPod iPod);
+
+    public delegate void IPodDisconnectedEventHandler(string target);
+
+    /// <summary>
+    /// Raises IPodConnected when the device folder appears and IPodDisconnected when it goes,
+    /// on the thread that created the watcher (through its SynchronizationContext).
+    /// </summary>
+    public class DeviceWatcher
+    {
+        private readonly SynchronizationContext _context;
+        private readonly Timer _timer;
+        private string _connectedRoot;
+
+        public event IPodConnectedEventHandler IPodConnected;
+        public event IPodDisconnectedEventHandler IPodDisconnected;
+
+        public DeviceWatcher()
+        {
+            _context = SynchronizationContext.Current ?? new SynchronizationContext();
+            _connectedRoot = IPod.DeviceRoot();
+            _timer = new Timer(Poll, null, 1000, 1000);
+        }
+
+        private void Poll(object state)
+        {
+            lock (_timer)
+            {
+                string root = IPod.DeviceRoot();
+                if (root == _connectedRoot)
+                    return;
+                string previous = _connectedRoot;
+                _connectedRoot = root;
+                _context.Post(delegate
+                {
+                    if (previous != null && IPodDisconnected != null)
+                        IPodDisconnected(previous);
+                    if (root != null && IPodConnected != null)
+                        IPodConnected(IPod.GetConnectedIPod());
+                }, null);
+            }
+        }
+    }
+}
