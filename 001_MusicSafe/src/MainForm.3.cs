@@ -126,6 +126,8 @@ namespace MusicSafe
                 {
                     MessageBox.Show("License  is expired", "MusicSafe", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     System.Windows.Forms.Application.Exit();
+                    // A further dialog would take the quit that ends the program.
+                    return;
                 }
             }
 
@@ -176,7 +178,7 @@ namespace MusicSafe
         {
             WebClient wc = new WebClient();
             wc.Headers.Add("user-agent", "Mozilla/5.0 (Windows; U; Windows NT 6.0; en-US; rv:1.8.1.4) Gecko/20070515 Firefox/2.0.0.4");
-            Uri uri = new Uri(System.Configuration.ConfigurationManager.AppSettings["VersionCheckUrl"]);
+            Uri uri = new Uri(Properties.Settings.Default.VersionCheckUrl);
 
             try
             {

@@ -345,7 +345,7 @@ namespace MusicSafe
 				IPodBackup.BackupsFolder = Application.StartupPath + "\\backups\\";
 				
 				IPodBackup.EnableBackups = true;
-				_deviceWatcher = new DeviceWatcher();
+				_deviceWatcher = new DeviceWatcher(components);
 				_deviceWatcher.IPodConnected += Device_iPodConnected;
 				_deviceWatcher.IPodDisconnected += Device_iPodDisconnected;
 				LoadTracksInListView();

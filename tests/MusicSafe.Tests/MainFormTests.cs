@@ -1,0 +1,365 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Microsoft.VisualBasic.Compatibility.VB6;
+using SharePodLib;
+using SharePodLib.Parsers.iTunesDB;
+using WindowsExplorer;
+using Xunit;
+
+namespace MusicSafe.Tests
+{
+    /// <summary>
+    /// The main window's jobs, run through its own handlers against a device folder.
+    /// </summary>
+    public class MainFormTests : IDisposable
+    {
+        private readonly TestDevice _device = new TestDevice();
+
+        public void Dispose()
+        {
+            _device.Dispose();
+        }
+
+        private static ListView Tracks(MainForm form)
+        {
+            return Ui.Get<ListView>(form, "_iPodTrackListView");
+        }
+
+        [Fact]
+        public void StartListsTheDevicesTracksAndUserPlaylists()
+        {
+            Track intro = _device.AddTrack("Intro", "The Testers", "Blank Album");
+            _device.AddTrack("Other", "Placeholder Band", "Silent Songs");
+            Program._iPod.Playlists.Add("Road trip");
+
+            MainForm form = _device.OpenMainForm();
+
+            Assert.Equal(new[] { "Intro", "Other" }, Ui.Texts(Tracks(form)));
+            Assert.Equal(intro.Id.ToString(), Tracks(form).Items[0].SubItems[3].Text);
+            Assert.Equal(new object[] { "Road trip" }, form.PlaylistComboBox.Items.Cast<object>().ToArray());
+            Assert.Equal(new[] { "Blank Album", "Silent Songs" }, Ui.Texts(Ui.Get<ListView>(form, "_sourceListView")));
+        }
+
+        [Fact]
+        public void ColumnClickSortsIgnoringCaseAndASecondClickReverses()
+        {
+            _device.AddTrack("beta", "A", "X");
+            _device.AddTrack("Alpha", "B", "X");
+            _device.AddTrack("gamma", "C", "X");
+            MainForm form = _device.OpenMainForm();
+
+            Ui.Call(form, "_iPodTrackListView_ColumnClick", null, new ColumnClickEventArgs(0));
+            Assert.Equal(new[] { "Alpha", "beta", "gamma" }, Ui.Texts(Tracks(form)));
+
+            Ui.Call(form, "_iPodTrackListView_ColumnClick", null, new ColumnClickEventArgs(0));
+            Assert.Equal(new[] { "gamma", "beta", "Alpha" }, Ui.Texts(Tracks(form)));
+        }
+
+        [Fact]
+        public void FilterByArtistShowsOnlyThatArtistsTracks()
+        {
+            _device.AddTrack("Intro", "The Testers", "Blank Album");
+            _device.AddTrack("Other", "Placeholder Band", "Silent Songs");
+            _device.AddTrack("Second", "The Testers", "Blank Album");
+            MainForm form = _device.OpenMainForm();
+
+            Ui.Get<ComboBox>(form, "_searchComboBox").SelectedItem = "Artist";
+            Ui.Get<ComboBox>(form, "_searchContentsComboBox").SelectedItem = "The Testers";
+
+            Assert.Equal(new[] { "Intro", "Second" }, Ui.Texts(Tracks(form)));
+        }
+
+        [Fact]
+        public void BackupOfAnAlbumCopiesItsTracksUnderArtistAlbumTitle()
+        {
+            Track intro = _device.AddTrack("Intro", "The Testers", "Blank Album");
+            _device.AddTrack("Second", "The Testers", "Blank Album");
+            _device.AddTrack("Other", "Placeholder Band", "Silent Songs");
+            MainForm form = _device.OpenMainForm();
+            string target = Path.Combine(_device.Computer, "backup");
+            form.SelectedFolderLabel.Text = target;
+            form.ArtistAlbumTitleRadioButton.Checked = true;
+
+            Ui.Select(Ui.Get<ListView>(form, "_sourceListView"), 0);
+            Ui.Call(form, "_itemAddButton_Click");
+            Ui.Call(form, "_beginBackupButton_Click");
+
+            string album = Path.Combine(target, "The Testers", "Blank Album");
+            Assert.Equal(new[] { "Intro.mp3", "Second.mp3" }, Directory.GetFiles(album).Select(Path.GetFileName).OrderBy(n => n).ToArray());
+            Assert.Equal(File.ReadAllBytes(Program._iPod.DriveLetter + intro.FilePath), File.ReadAllBytes(Path.Combine(album, "Intro.mp3")));
+            Assert.Single(Directory.GetFileSystemEntries(target));
+        }
+
+        [Fact]
+        public void BackupNamesFollowTheCheckedFormatWithInvalidCharactersReplaced()
+        {
+            _device.AddTrack("Why", "AC/DC", "Live: 1992");
+            MainForm form = _device.OpenMainForm();
+            Ui.Get<ComboBox>(form, "_backupTypeComboBox").SelectedIndex = 3;
+            RadioButton[] formats = { form.TitleRadioButton, form.AlbumTitleRadioButton, form.ArtistAlbumDashTitleRadioButton };
+            string[] expected = { "Why.mp3", Path.Combine("Live_ 1992", "Why.mp3"), "AC_DC - Live_ 1992 - Why.mp3" };
+
+            for (int i = 0; i < formats.Length; i++)
+            {
+                form.SelectedFolderLabel.Text = Path.Combine(_device.Computer, "format" + i);
+                formats[i].PerformClick();
+                Ui.Call(form, "_beginBackupButton_Click");
+                Assert.True(File.Exists(Path.Combine(form.SelectedFolderLabel.Text, expected[i])), expected[i]);
+            }
+        }
+
+        [Fact]
+        public void TrialBacksUpNoMoreThan25TracksAtATime()
+        {
+            for (int i = 0; i < 26; i++)
+                _device.AddTrack("Track " + i, "The Testers", "Blank Album", 1);
+            MainForm form = _device.OpenMainForm();
+            form.SelectedFolderLabel.Text = Path.Combine(_device.Computer, "backup");
+            Ui.Get<ComboBox>(form, "_backupTypeComboBox").SelectedIndex = 3;
+
+            using (Dialogs dialogs = new Dialogs("OK"))
+            {
+                Ui.Call(form, "_beginBackupButton_Click");
+                Assert.Contains("You currently have 26 tracks queued for download", dialogs.Seen.Single());
+            }
+            Assert.False(Directory.Exists(form.SelectedFolderLabel.Text));
+        }
+
+        [Fact]
+        public void FilesPickedInTheFolderTreeAreCopiedOntoTheDeviceWithTheirTags()
+        {
+            string source = Path.Combine(_device.Computer, "new");
+            Directory.CreateDirectory(source);
+            Mp3.Write(source, "Fresh", "New Band", "First Record", 2);
+            Mp3.Write(source, "Unpicked", "New Band", "First Record", 1);
+            MainForm form = _device.OpenMainForm();
+            Ui.Call(form, "_restoreFilesButton_Click");
+
+            Ui.Get<ExplorerTree>(form, "explorerTree1").SelectedPath = source;
+            FileListBox files = Ui.Get<FileListBox>(form, "fileListBox1");
+            files.SetSelected(files.Items.IndexOf("Fresh.mp3"), true);
+            Ui.Call(form, "button5_Click");
+            Ui.Call(form, "_addFilesButton_Click");
+
+            Track fresh = Program._iPod.Tracks.Single();
+            Assert.Equal(new[] { "Fresh", "New Band", "First Record" }, new[] { fresh.Title, fresh.Artist, fresh.Album });
+            Assert.Equal(2000u, fresh.Length);
+            Assert.True(File.Exists(Program._iPod.DriveLetter + fresh.FilePath));
+            Assert.Equal(new[] { "Fresh" }, Ui.Texts(Tracks(form)));
+            Assert.Empty(Ui.Get<ListView>(form, "_filesToAddListView").Items);
+        }
+
+        [Fact]
+        public void WholeFolderWithSubfoldersIsListedAndANonAudioFileStopsTheCopy()
+        {
+            string source = Path.Combine(_device.Computer, "new");
+            Directory.CreateDirectory(Path.Combine(source, "disc2"));
+            Mp3.Write(source, "Top", "New Band", "First Record", 1);
+            Mp3.Write(Path.Combine(source, "disc2"), "Deep", "New Band", "First Record", 1);
+            File.WriteAllText(Path.Combine(source, "fake.mp3"), "not audio");
+            MainForm form = _device.OpenMainForm();
+            Ui.Call(form, "_restoreFilesButton_Click");
+
+            Ui.Get<ExplorerTree>(form, "explorerTree1").SelectedPath = source;
+            Ui.Get<CheckBox>(form, "SubDirsCheckBox").Checked = true;
+            Ui.Call(form, "button3_Click");
+            Assert.Equal(3, Ui.Get<ListView>(form, "_filesToAddListView").Items.Count);
+
+            using (Dialogs dialogs = new Dialogs("OK"))
+            {
+                Ui.Call(form, "_addFilesButton_Click");
+                Assert.Contains("fake.mp3 is not a valid audio file", dialogs.Seen.Single());
+            }
+            Assert.Empty(Program._iPod.Tracks);
+        }
+
+        [Fact]
+        public void DeletingSelectedTracksRemovesThemAndTheirFilesFromTheDevice()
+        {
+            Track intro = _device.AddTrack("Intro", "The Testers", "Blank Album");
+            _device.AddTrack("Other", "Placeholder Band", "Silent Songs");
+            MainForm form = _device.OpenMainForm();
+
+            Ui.Select(Tracks(form), 0);
+            using (new Dialogs("Yes"))
+                Ui.Call(form, "_deleteFileButton_Click");
+
+            Assert.Equal(new[] { "Other" }, Ui.Texts(Tracks(form)));
+            Assert.Null(IPod.GetConnectedIPod().Tracks.FindById(intro.Id));
+            Assert.False(File.Exists(Program._iPod.DriveLetter + intro.FilePath));
+        }
+
+        [Fact]
+        public void PlaylistIsAddedFilledByDropEmptiedAndDeleted()
+        {
+            Track intro = _device.AddTrack("Intro", "The Testers", "Blank Album");
+            MainForm form = _device.OpenMainForm();
+
+            AddPlaylistForm unnamed = new AddPlaylistForm(form);
+            Ui.Click(unnamed, "OK");
+            AddPlaylistForm add = new AddPlaylistForm(form);
+            add.Controls.OfType<TextBox>().Single().Text = "Road trip";
+            Ui.Click(add, "OK");
+            Assert.Equal(new object[] { "Road trip" }, form.PlaylistComboBox.Items.Cast<object>().ToArray());
+
+            form.PlaylistComboBox.SelectedItem = "Road trip";
+            Ui.Select(Tracks(form), 0);
+            Ui.Call(form, "_playlistListView_DragDrop", null,
+                new DragEventArgs(new DataObject("Intro"), 0, 0, 0, DragDropEffects.Move, DragDropEffects.Move));
+            Assert.Equal(new[] { intro.Id }, IPod.GetConnectedIPod().Playlists.GetPlaylistByName("Road trip").Tracks().Select(t => t.Id).ToArray());
+
+            Ui.Select(form.PlaylistListView, 0);
+            Ui.Call(form, "removeFromPlaylistToolStripMenuItem_Click");
+            Assert.Empty(Program._iPod.Playlists.GetPlaylistByName("Road trip").Tracks());
+            Assert.Empty(form.PlaylistListView.Items);
+
+            Ui.Click(new DeletePlaylistForm(form, "Road trip"), "Yes");
+            Assert.Null(IPod.GetConnectedIPod().Playlists.GetPlaylistByName("Road trip"));
+            Assert.Empty(form.PlaylistComboBox.Items);
+        }
+
+        [Fact]
+        public void EditedTagsAreSavedAndShown()
+        {
+            Track intro = _device.AddTrack("Intro", "The Testers", "Blank Album");
+            MainForm form = _device.OpenMainForm();
+            Ui.Select(Tracks(form), 0);
+
+            TagEditForm edit = new TagEditForm(form);
+            TextBox[] boxes = edit.Controls.OfType<TextBox>().ToArray();
+            boxes[0].Text = "Opening";
+            boxes[3].Text = "Rock";
+            Ui.Click(edit, "Save");
+
+            Track saved = IPod.GetConnectedIPod().Tracks.FindById(intro.Id);
+            Assert.Equal(new[] { "Opening", "The Testers", "Blank Album", "Rock" }, new[] { saved.Title, saved.Artist, saved.Album, saved.Genre });
+            Assert.Equal(new[] { "Opening" }, Ui.Texts(Tracks(form)));
+        }
+
+        [Fact]
+        public void RestoringTheNewestBackupBringsBackDeletedTracks()
+        {
+            Track intro = _device.AddTrack("Intro", "The Testers", "Blank Album");
+            MainForm form = _device.OpenMainForm();
+            Ui.Select(Tracks(form), 0);
+            using (new Dialogs("Yes"))
+                Ui.Call(form, "_deleteFileButton_Click");
+            Ui.Call(form, "LoadRestorePoints");
+            Ui.Call(form, "_restoreIpodButton_Click");
+
+            ListView restorePoints = Ui.Get<ListView>(form, "_restoreListView");
+            Ui.Select(restorePoints, 0);
+            using (Dialogs dialogs = new Dialogs("OK"))
+            {
+                Ui.Call(form, "_restoreButton_Click");
+                Assert.Equal(new[] { "Restore successful!" }, dialogs.Seen.ToArray());
+            }
+            Assert.NotNull(IPod.GetConnectedIPod().Tracks.FindById(intro.Id));
+        }
+
+        [Fact]
+        public void AlbumArtIsDownloadedShownAndAppliedToTheAlbumsTracks()
+        {
+            Track intro = _device.AddTrack("Intro", "The Testers", "Blank Album");
+            _device.AddTrack("Other", "Placeholder Band", "Silent Songs");
+            string folder = Path.Combine(_device.Computer, "art");
+            Directory.CreateDirectory(folder);
+            Mp3.Write(folder, "Intro", "The Testers", "Blank Album", 1);
+            MainForm form = _device.OpenMainForm();
+            Ui.Call(form, "_organizeButton_Click");
+            Ui.Get<Label>(form, "_albumArtFolderLabel").Text = folder;
+
+            using (new CoverService())
+                Ui.Call(form, "button2_Click_1");
+
+            Assert.Equal("Searching cover art for album Blank Album...\r\nDownloading...\r\nDownloaded.\r\nFinished!\r\n",
+                Ui.Get<TextBox>(form, "_albumArtStatusTextBox").Text);
+            Assert.Equal("Blank Album", Ui.Get<Label>(form, "_downloadedAlbumTitle").Text);
+            Assert.NotNull(Ui.Get<PictureBox>(form, "_albumArtPictureBox").Image);
+            Assert.False(File.Exists(Path.Combine(folder, "YamoLog.txt")));
+
+            Ui.Call(form, "_applyButton_Click");
+            Assert.Equal(new[] { 1, 0 }, Program._iPod.Tracks.Select(t => t.Artwork.Count).ToArray());
+
+            Ui.Select(Tracks(form), 1);
+            Ui.Select(Tracks(form), 0);
+            Assert.Equal("Intro", Ui.Get<Label>(form, "_trackPlayingLabel").Text);
+            Assert.NotNull(Ui.Get<PictureBox>(form, "pictureBox1").Image);
+        }
+
+        [Fact]
+        public void PlayedTrackFollowsTheClockAndStopsAtItsEnd()
+        {
+            _device.AddTrack("Short", "The Testers", "Blank Album", 1);
+            MainForm form = _device.OpenMainForm();
+            Ui.Select(Tracks(form), 0);
+            Timer timer = Ui.Get<Timer>(form, "timer1");
+
+            Ui.Call(form, "_playButton_Click");
+            Assert.Equal(1, Ui.Get<TrackBar>(form, "_positionTrackBar").Maximum);
+            Assert.True(timer.Enabled);
+
+            Ui.PumpUntil(() => !timer.Enabled);
+            Assert.False(timer.Enabled);
+            Assert.Equal("00:00", Ui.Get<Label>(form, "_currentTimeLabel").Text);
+        }
+
+        [Fact]
+        public void PlayingAFileThatIsNoAudioSaysSo()
+        {
+            string junk = Path.Combine(_device.Computer, "junk.mp3");
+            File.WriteAllText(junk, "not audio");
+            Program._iPod.Tracks.Add(new NewTrack { FilePath = junk, Title = "Junk" });
+            MainForm form = _device.OpenMainForm();
+            Ui.Select(Tracks(form), 0);
+
+            using (Dialogs dialogs = new Dialogs("OK"))
+            {
+                Ui.Call(form, "_playButton_Click");
+                Assert.Equal(new[] { "Format of file not suited for playback." }, dialogs.Seen.ToArray());
+            }
+            Assert.False(Ui.Get<Timer>(form, "timer1").Enabled);
+        }
+
+        [Fact]
+        public void HidePlaylistsButtonCollapsesAndRestoresThePlaylistPane()
+        {
+            MainForm form = _device.OpenMainForm();
+            SplitContainer split = Ui.Get<SplitContainer>(form, "splitContainer1");
+
+            Ui.Call(form, "_hidePlaylistsButton_Click");
+            Assert.True(split.Panel2Collapsed);
+            Ui.Call(form, "_hidePlaylistsButton_Click");
+            Assert.False(split.Panel2Collapsed);
+        }
+
+        [Fact]
+        public void EjectClosesTheWindowAndSavesTheDevice()
+        {
+            _device.AddTrack("Intro", "The Testers", "Blank Album");
+            MainForm form = _device.OpenMainForm();
+            File.Delete(Path.Combine(_device.Root, "iPod_Control", "iTunes", "iTunesDB.xml"));
+            using (new Dialogs("Yes"))
+                Ui.Call(form, "_ejectIpodButton_Click");
+
+            Assert.True(form.IsDisposed);
+            Assert.Single(IPod.GetConnectedIPod().Tracks);
+        }
+
+        [Fact]
+        public void UnpluggedDeviceClosesTheWindowWhenTheUserSaysSo()
+        {
+            MainForm form = _device.OpenMainForm();
+            using (Dialogs dialogs = new Dialogs("Yes"))
+            {
+                Directory.Move(Path.Combine(_device.Root, "iPod_Control"), Path.Combine(_device.Root, "gone"));
+                Ui.PumpUntil(() => form.IsDisposed);
+                Assert.Contains("The iPod has been disconnected.  Would you like to close MusicSafe?", dialogs.Seen);
+            }
+            Assert.True(form.IsDisposed);
+            Assert.Null(Program._iPod);
+        }
+    }
+}
