@@ -30,8 +30,8 @@ namespace MusicSafe
             continueButton.DialogResult = DialogResult.OK;
 
             Controls.Add(_messageLabel);
-            Controls.Add(buyButton);
             Controls.Add(continueButton);
+            Controls.Add(buyButton);
             AcceptButton = continueButton;
             ClientSize = new Size(380, 130);
             FormBorderStyle = FormBorderStyle.FixedDialog;

@@ -27,8 +27,8 @@ namespace MusicSafe
             okButton.DialogResult = DialogResult.OK;
 
             Controls.Add(messageLabel);
-            Controls.Add(buyButton);
             Controls.Add(okButton);
+            Controls.Add(buyButton);
             AcceptButton = okButton;
             ClientSize = new Size(420, 170);
             FormBorderStyle = FormBorderStyle.FixedDialog;

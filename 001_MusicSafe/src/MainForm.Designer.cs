@@ -706,7 +706,6 @@ namespace MusicSafe
             this.splitContainer3.Location = new System.Drawing.Point(10, 30);
             this.splitContainer3.Size = new System.Drawing.Size(830, 200);
             this.splitContainer3.SplitterDistance = 420;
-            this.splitContainer3.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
             this.splitContainer3.Name = "splitContainer3";
             this.splitContainer3.Panel1.Controls.Add(this.splitContainer2);
             this.splitContainer3.Panel2.Controls.Add(this._filesToAddListView);
@@ -772,11 +771,11 @@ namespace MusicSafe
             this.label7.Text = "Pick a folder, then add some of its files or all of them.";
             this.label7.Name = "label7";
             this.label8.AutoSize = true;
-            this.label8.Location = new System.Drawing.Point(435, 270);
+            this.label8.Location = new System.Drawing.Point(10, 290);
             this.label8.Text = "Right-click a file in the list to remove it.";
             this.label8.Name = "label8";
             this.label20.AutoSize = true;
-            this.label20.Location = new System.Drawing.Point(600, 270);
+            this.label20.Location = new System.Drawing.Point(435, 270);
             this.label20.Text = "The trial copies 25 files at a time.";
             this.label20.Name = "label20";
             this.label1.AutoSize = true;

@@ -51,6 +51,7 @@ namespace MusicSafe.Tests
             Assert.Contains("Searching cover art for album Blank Album...", messages);
             Assert.Equal("Album art downloading ended", messages.Last());
             Assert.Equal(File.ReadAllBytes(_service.Cover), File.ReadAllBytes(Path.Combine(_library, "Folder.jpg")));
+            Assert.True(File.Exists(Path.Combine(_library, "YamoLog.txt")));
             File.Delete(Path.Combine(_library, "YamoLog.txt"));
         }
 

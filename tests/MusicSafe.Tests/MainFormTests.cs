@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Text;
 using System.Windows.Forms;
 using Microsoft.VisualBasic.Compatibility.VB6;
 using SharePodLib;
@@ -40,6 +42,34 @@ namespace MusicSafe.Tests
             Assert.Equal(intro.Id.ToString(), Tracks(form).Items[0].SubItems[3].Text);
             Assert.Equal(new object[] { "Road trip" }, form.PlaylistComboBox.Items.Cast<object>().ToArray());
             Assert.Equal(new[] { "Blank Album", "Silent Songs" }, Ui.Texts(Ui.Get<ListView>(form, "_sourceListView")));
+        }
+
+        [Fact]
+        public void ANewerVersionOnTheUpdatePageIsAnnouncedAtStart()
+        {
+            HttpListener updatePage = new HttpListener();
+            updatePage.Prefixes.Add("http://127.0.0.1:8731/");
+            updatePage.Start();
+            updatePage.BeginGetContext(delegate(IAsyncResult result)
+            {
+                HttpListenerContext context = updatePage.EndGetContext(result);
+                byte[] version = Encoding.ASCII.GetBytes("99.0.0.0");
+                context.Response.OutputStream.Write(version, 0, version.Length);
+                context.Response.Close();
+            }, null);
+            try
+            {
+                _device.OpenMainForm();
+
+                Notification notice = Application.OpenForms.OfType<Notification>().Single();
+                Assert.Equal("Update available!", notice.AlertType);
+                Assert.Equal("Update to version 99.0.0.0\n now!", notice.Text);
+                notice.Dispose();
+            }
+            finally
+            {
+                updatePage.Close();
+            }
         }
 
         [Fact]

@@ -25,6 +25,8 @@ namespace WindowsExplorer
                     PathChanged(this, EventArgs.Empty);
             };
             Controls.Add(_tree);
+            string root = Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile));
+            AddNode(_tree.Nodes, root, root);
         }
 
         /// <summary>
