@@ -12,7 +12,7 @@ namespace ZenroVex.Yamo.Core.Amazon
 	[WebServiceBinding(Name = "AWSECommerceServiceBinding", Namespace = AWSECommerceService.Namespace)]
 	public class AWSECommerceService : SoapHttpClientProtocol
 	{
-		public const string Namespace = "http://webservices.amazon.com/AWSECommerceService/2005-10-05";
+		internal const string Namespace = "http://webservices.amazon.com/AWSECommerceService/2005-10-05";
 
 		public AWSECommerceService()
 		{
