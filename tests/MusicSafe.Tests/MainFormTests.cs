@@ -47,8 +47,9 @@ namespace MusicSafe.Tests
         [Fact]
         public void ANewerVersionOnTheUpdatePageIsAnnouncedAtStart()
         {
+            Properties.Settings.Default["VersionCheckUrl"] = "http://127.0.0.1:8733/msversion.html";
             HttpListener updatePage = new HttpListener();
-            updatePage.Prefixes.Add("http://127.0.0.1:8731/");
+            updatePage.Prefixes.Add("http://127.0.0.1:8733/");
             updatePage.Start();
             updatePage.BeginGetContext(delegate(IAsyncResult result)
             {
