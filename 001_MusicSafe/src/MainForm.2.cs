@@ -62,12 +62,13 @@ namespace MusicSafe
 		private void _addFilesButton_Click(object sender, EventArgs e)
 		{
 			MP3Info mp3 = new MP3Info();
+			// A refused earlier pass left its tracks here; each pass queues the list anew.
+			_newTrackList.Clear();
 			foreach (ListViewItem item in _filesToAddListView.Items)
 			{
 				var currentfile = new FileInfo(item.SubItems[0].Text);
 				var track = new NewTrack();
-				// Any failed check returns before the transfer starts. Files checked earlier in
-				// this loop stay in _newTrackList.
+				// Any failed check returns before the transfer starts.
 				if (!File.Exists(currentfile.FullName))
 				{
 					MessageBox.Show(currentfile.FullName + " has been moved or deleted from the source drive.  Please remove this file from the list and try again.", "File moved or deleted");
@@ -406,17 +407,13 @@ namespace MusicSafe
 				var selectedItem = _restoreListView.SelectedItems[0];
 				var backups = new FileInfo[IPodBackup.NumberBackupsToKeep];
 				backups = IPodBackup.GetBackups(Program._iPod);
-				var selectedBackup = selectedItem.Text;
 				if (backups != null)
 				{
 					foreach (var info in backups)
 					{
-						// A backup is found by rebuilding the short date and time text shown in
-						// the list. It must match the list text exactly. When two backups fall in
-						// the same minute, the first match is restored.
-						var name = info.CreationTime;
-						var backupName = name.ToShortDateString() + " " + info.CreationTime.ToShortTimeString();
-						if (backupName == selectedBackup)
+						// The list item keeps its backup's full path, so two backups shown with
+						// the same minute are told apart.
+						if (info.FullName == (string) selectedItem.Tag)
 						{
 							IPodBackup.RestoreDatabase(Program._iPod, info.FullName);
 							Program._iPod.SaveChanges();
@@ -800,6 +797,7 @@ namespace MusicSafe
 				// The Audio object is kept. Play then opens the selected track again, because
 				// paused is false.
 				audiofile.Stop();
+				paused = false;
 			    _pauseButton.Enabled = false;
                 timer1.Enabled = false;
                 _positionTrackBar.Value = 0;
@@ -857,6 +855,8 @@ namespace MusicSafe
 				return;
 			string path = folder.SelectedPath;
 			_albumArtFolderLabel.Text = path;
+			// The last run's album and cover belong to the old folder.
+			_applyButton.Enabled = false;
 		}
 
 		private void button2_Click_1(object sender, EventArgs e)
@@ -873,6 +873,8 @@ namespace MusicSafe
 			// Disabled while the engine runs, because DoEvents below can process another click on
 			// this button.
 			button2.Enabled = false;
+			// Enabled again only when this run saves a cover.
+			_applyButton.Enabled = false;
 			engine.EngineEvent += new EngineEventHandler(engine_EngineEvent);
 			options.LibraryRoot = _albumArtFolderLabel.Text;
 			options.TagReader = TagReaders.TagLibSharp;

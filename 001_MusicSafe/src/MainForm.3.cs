@@ -240,11 +240,12 @@ namespace MusicSafe
                 icon = myAssembly.GetManifestResourceStream("MusicSafe.buttons.HidePlaylists.png");
                 _hidePlaylistsButton.BackgroundImage = new System.Drawing.Bitmap(icon);
 
-                // Reposition the splitter distance                
-                splitContainer1.SplitterDistance = _savedPlaylistWidth;                    
-
                 splitContainer1.Panel2.Show();
                 splitContainer1.Panel2Collapsed = false;
+
+                // Reposition the splitter distance, once Panel2 is no longer collapsed (Mono
+                // ignores it before).
+                splitContainer1.SplitterDistance = _savedPlaylistWidth;
             }
             else
             {
@@ -277,11 +278,12 @@ namespace MusicSafe
                         _trackPlayingLabel.Text = t.Title;
                         // The labels are set before the artwork is loaded, so a track with no
                         // artwork still shows its title, artist, album and length. The exception
-                        // from Artwork[0] is caught here, and the picture box then keeps the
-                        // previous track's image.
+                        // from Artwork[0] is caught here, and the picture box, cleared first,
+                        // then stays empty.
                         _artistPlayingLabel.Text = t.Artist;
                         _albumPlaylistLabel.Text = t.Album;
                         _trackDurationLabel.Text = t.Length.ToString();
+                        pictureBox1.Image = null;
                         pictureBox1.Image = (Image)t.Artwork[0].LoadFromFile();
                     }
                     catch (Exception ex)
@@ -619,6 +621,8 @@ namespace MusicSafe
 
         private void _searchTimer_Tick(object sender, EventArgs e)
         {
+            // Runs once after typing pauses; KeyUp starts it again.
+            _searchTimer.Stop();
             // Needs at least two characters before matching. FindString returns -1 when nothing
             // matches, and that value clears the selection.
             if (searchstr.Length > 1)
@@ -684,7 +688,6 @@ namespace MusicSafe
         {
             float totalMB = 0;
 
-            // With an empty list the label is left unchanged.
             if (_filesToAddListView.Items.Count > 0)
             {
                 foreach (ListViewItem listviewitem in _filesToAddListView.Items)
@@ -697,9 +700,10 @@ namespace MusicSafe
                         totalMB += (new FileInfo(listviewitem.Text)).Length / 1024f / 1024f;
                     }
                 }
-
-                _filesSizeLabel.Text = totalMB.ToString("0.00") + " MB";
             }            
+
+            // Set for an empty list too, so it shows 0.00 MB.
+            _filesSizeLabel.Text = totalMB.ToString("0.00") + " MB";
         }
 
         private void button6_Click(object sender, EventArgs e)

@@ -817,8 +817,8 @@ namespace MusicSafe
 				foreach (FileInfo f in fi)
 				{
 					// Only the creation time is shown, so two backups made in the same minute
-					// appear as identical entries.
-					_restoreListView.Items.Add(f.CreationTime.ToShortDateString() + " " + f.CreationTime.ToShortTimeString());
+					// appear as identical entries; the Tag keeps which file each one is.
+					_restoreListView.Items.Add(f.CreationTime.ToShortDateString() + " " + f.CreationTime.ToShortTimeString()).Tag = f.FullName;
 				}
 			}
 		}

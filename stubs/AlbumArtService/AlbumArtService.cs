@@ -1,5 +1,7 @@
 // Stand-in for the album-art web service: a SOAP-over-HTTP server on 127.0.0.1 that answers
 // ItemSearch from a folder of covers named "Artist - Album.jpg" and serves them under /covers/.
+// It also serves the vendor's update page, /msversion.html, from the file of that name beside
+// the catalog.
 using System;
 using System.IO;
 using System.Linq;
@@ -100,10 +102,24 @@ namespace AlbumArtService
                 response.ContentType = "image/jpeg";
                 response.OutputStream.Write(image, 0, image.Length);
             }
+            else if (path == "/msversion.html" && File.Exists(VersionPage))
+            {
+                byte[] page = File.ReadAllBytes(VersionPage);
+                response.ContentType = "text/html";
+                response.OutputStream.Write(page, 0, page.Length);
+            }
             else
             {
                 response.StatusCode = 404;
             }
+        }
+
+        /// <summary>
+        /// The update page, beside the catalog: the newest version's number.
+        /// </summary>
+        private string VersionPage
+        {
+            get { return Path.Combine(_catalog, "..", "msversion.html"); }
         }
 
         /// <summary>

@@ -112,31 +112,36 @@ namespace MusicSafe.Tests
     }
 
     /// <summary>
-    /// The album-art service stand-in on 127.0.0.1, with one cover in its catalog, and the
-    /// library's service address pointed at it (the test host reads no program config).
+    /// The album-art service stand-in on 127.0.0.1, with one cover in its catalog and the update
+    /// page's file beside it, and the library's service address and the program's update page
+    /// pointed at it (the test host reads no program config).
     /// </summary>
     internal sealed class CoverService : IDisposable
     {
         private const int Port = 8732;
         public readonly string Cover;
-        private readonly string _catalog = Path.Combine(Path.GetTempPath(), "musicsafe-tests", Guid.NewGuid().ToString("N"));
+        public readonly string VersionPage;
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "musicsafe-tests", Guid.NewGuid().ToString("N"));
         private readonly AlbumArtService.AlbumArtServer _server;
 
         public CoverService()
         {
-            Directory.CreateDirectory(_catalog);
-            Cover = Path.Combine(_catalog, "The Testers - Blank Album.jpg");
+            string catalog = Path.Combine(_folder, "catalog");
+            Directory.CreateDirectory(catalog);
+            Cover = Path.Combine(catalog, "The Testers - Blank Album.jpg");
             Mp3.WriteCover(Cover);
+            VersionPage = Path.Combine(_folder, "msversion.html");
             ZenroVex.Yamo.Core.Properties.Settings.Default["ZenroVex_Yamo_Core_Amazon_AWSECommerceService"] =
                 "http://127.0.0.1:" + Port + "/onca/soap?Service=AWSECommerceService";
-            _server = new AlbumArtService.AlbumArtServer(Port, _catalog);
+            Properties.Settings.Default["VersionCheckUrl"] = "http://127.0.0.1:" + Port + "/msversion.html";
+            _server = new AlbumArtService.AlbumArtServer(Port, catalog);
             _server.Start();
         }
 
         public void Dispose()
         {
             _server.Dispose();
-            Directory.Delete(_catalog, true);
+            Directory.Delete(_folder, true);
         }
     }
 

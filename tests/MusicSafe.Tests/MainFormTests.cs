@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Text;
 using System.Windows.Forms;
 using Microsoft.VisualBasic.Compatibility.VB6;
 using SharePodLib;
@@ -47,30 +45,16 @@ namespace MusicSafe.Tests
         [Fact]
         public void ANewerVersionOnTheUpdatePageIsAnnouncedAtStart()
         {
-            Properties.Settings.Default["VersionCheckUrl"] = "http://127.0.0.1:8733/msversion.html";
-            HttpListener updatePage = new HttpListener();
-            updatePage.Prefixes.Add("http://127.0.0.1:8733/");
-            updatePage.Start();
-            updatePage.BeginGetContext(delegate(IAsyncResult result)
+            using (CoverService service = new CoverService())
             {
-                HttpListenerContext context = updatePage.EndGetContext(result);
-                byte[] version = Encoding.ASCII.GetBytes("99.0.0.0");
-                context.Response.OutputStream.Write(version, 0, version.Length);
-                context.Response.Close();
-            }, null);
-            try
-            {
+                File.WriteAllText(service.VersionPage, "99.0.0.0\n");
                 _device.OpenMainForm();
+            }
 
-                Notification notice = Application.OpenForms.OfType<Notification>().Single();
-                Assert.Equal("Update available!", notice.AlertType);
-                Assert.Equal("Update to version 99.0.0.0\n now!", notice.Text);
-                notice.Dispose();
-            }
-            finally
-            {
-                updatePage.Close();
-            }
+            Notification notice = Application.OpenForms.OfType<Notification>().Single();
+            Assert.Equal("Update available!", notice.AlertType);
+            Assert.Equal("Update to version 99.0.0.0\n now!", notice.Text);
+            notice.Dispose();
         }
 
         [Fact]
@@ -97,7 +81,16 @@ namespace MusicSafe.Tests
             MainForm form = _device.OpenMainForm();
 
             Ui.Get<ComboBox>(form, "_searchComboBox").SelectedItem = "Artist";
-            Ui.Get<ComboBox>(form, "_searchContentsComboBox").SelectedItem = "The Testers";
+            ComboBox artists = Ui.Get<ComboBox>(form, "_searchContentsComboBox");
+            Timer search = Ui.Get<Timer>(form, "_searchTimer");
+            artists.Text = "Pl";
+            Ui.Call(form, "_searchContentsComboBox_KeyUp", null, new KeyEventArgs(Keys.L));
+            Ui.PumpUntil(() => !search.Enabled);
+            Assert.Equal(new[] { "Other" }, Ui.Texts(Tracks(form)));
+
+            artists.SelectedItem = "The Testers";
+            DateTime afterATick = DateTime.Now.AddMilliseconds(search.Interval * 2);
+            Ui.PumpUntil(() => DateTime.Now > afterATick);
 
             Assert.Equal(new[] { "Intro", "Second" }, Ui.Texts(Tracks(form)));
         }
@@ -170,6 +163,14 @@ namespace MusicSafe.Tests
 
             Ui.Get<ExplorerTree>(form, "explorerTree1").SelectedPath = source;
             FileListBox files = Ui.Get<FileListBox>(form, "fileListBox1");
+            ListView toAdd = Ui.Get<ListView>(form, "_filesToAddListView");
+            files.SetSelected(files.Items.IndexOf("Unpicked.mp3"), true);
+            Ui.Call(form, "button5_Click");
+            Ui.Select(toAdd, 0);
+            Ui.Call(form, "removeFileFromListToolStripMenuItem_Click");
+            Assert.Equal("0.00 MB", Ui.Get<Label>(form, "_filesSizeLabel").Text);
+
+            files.ClearSelected();
             files.SetSelected(files.Items.IndexOf("Fresh.mp3"), true);
             Ui.Call(form, "button5_Click");
             Ui.Call(form, "_addFilesButton_Click");
@@ -179,7 +180,7 @@ namespace MusicSafe.Tests
             Assert.Equal(2000u, fresh.Length);
             Assert.True(File.Exists(Program._iPod.DriveLetter + fresh.FilePath));
             Assert.Equal(new[] { "Fresh" }, Ui.Texts(Tracks(form)));
-            Assert.Empty(Ui.Get<ListView>(form, "_filesToAddListView").Items);
+            Assert.Empty(toAdd.Items);
         }
 
         [Fact]
@@ -204,6 +205,12 @@ namespace MusicSafe.Tests
                 Assert.Contains("fake.mp3 is not a valid audio file", dialogs.Seen.Single());
             }
             Assert.Empty(Program._iPod.Tracks);
+
+            ListView toAdd = Ui.Get<ListView>(form, "_filesToAddListView");
+            Ui.Select(toAdd, Ui.Texts(toAdd).ToList().FindIndex(f => f.EndsWith("fake.mp3")));
+            Ui.Call(form, "removeFileFromListToolStripMenuItem_Click");
+            Ui.Call(form, "_addFilesButton_Click");
+            Assert.Equal(new[] { "Deep", "Top" }, Program._iPod.Tracks.Select(t => t.Title).OrderBy(t => t).ToArray());
         }
 
         [Fact]
@@ -270,23 +277,29 @@ namespace MusicSafe.Tests
         }
 
         [Fact]
-        public void RestoringTheNewestBackupBringsBackDeletedTracks()
+        public void RestoringTheOlderOfTwoBackupsOfOneMinuteBringsBackItsTracks()
         {
             Track intro = _device.AddTrack("Intro", "The Testers", "Blank Album");
+            _device.AddTrack("Other", "Placeholder Band", "Silent Songs");
             MainForm form = _device.OpenMainForm();
-            Ui.Select(Tracks(form), 0);
-            using (new Dialogs("Yes"))
-                Ui.Call(form, "_deleteFileButton_Click");
+            for (int i = 0; i < 2; i++)
+            {
+                Ui.Select(Tracks(form), 0);
+                using (new Dialogs("Yes"))
+                    Ui.Call(form, "_deleteFileButton_Click");
+            }
+            ListView restorePoints = Ui.Get<ListView>(form, "_restoreListView");
+            restorePoints.Items.Clear();
             Ui.Call(form, "LoadRestorePoints");
             Ui.Call(form, "_restoreIpodButton_Click");
 
-            ListView restorePoints = Ui.Get<ListView>(form, "_restoreListView");
-            Ui.Select(restorePoints, 0);
+            Ui.Select(restorePoints, 1);
             using (Dialogs dialogs = new Dialogs("OK"))
             {
                 Ui.Call(form, "_restoreButton_Click");
                 Assert.Equal(new[] { "Restore successful!" }, dialogs.Seen.ToArray());
             }
+            Assert.Equal(2, IPod.GetConnectedIPod().Tracks.Count());
             Assert.NotNull(IPod.GetConnectedIPod().Tracks.FindById(intro.Id));
         }
 
@@ -318,17 +331,29 @@ namespace MusicSafe.Tests
             Ui.Select(Tracks(form), 0);
             Assert.Equal("Intro", Ui.Get<Label>(form, "_trackPlayingLabel").Text);
             Assert.NotNull(Ui.Get<PictureBox>(form, "pictureBox1").Image);
+            Ui.Select(Tracks(form), 1);
+            Assert.Null(Ui.Get<PictureBox>(form, "pictureBox1").Image);
+
+            Ui.Call(form, "button2_Click_1");
+            Assert.EndsWith("there is already a Folder.jpg file in the selected directory\r\n", Ui.Get<TextBox>(form, "_albumArtStatusTextBox").Text);
+            Assert.False(Ui.Get<Button>(form, "_applyButton").Enabled);
         }
 
         [Fact]
         public void PlayedTrackFollowsTheClockAndStopsAtItsEnd()
         {
             _device.AddTrack("Short", "The Testers", "Blank Album", 1);
+            _device.AddTrack("Longer", "The Testers", "Blank Album", 3);
             MainForm form = _device.OpenMainForm();
-            Ui.Select(Tracks(form), 0);
             Timer timer = Ui.Get<Timer>(form, "timer1");
-
+            Ui.Select(Tracks(form), 1);
             Ui.Call(form, "_playButton_Click");
+            Ui.Call(form, "_pauseButton_Click");
+            Ui.Call(form, "_stopButton_Click");
+
+            Ui.Select(Tracks(form), 0);
+            Ui.Call(form, "_playButton_Click");
+            Assert.True(Ui.Get<TrackBar>(form, "_positionTrackBar").Enabled);
             Assert.Equal(1, Ui.Get<TrackBar>(form, "_positionTrackBar").Maximum);
             Assert.True(timer.Enabled);
 
@@ -360,10 +385,13 @@ namespace MusicSafe.Tests
             MainForm form = _device.OpenMainForm();
             SplitContainer split = Ui.Get<SplitContainer>(form, "splitContainer1");
 
+            int distance = split.SplitterDistance;
+
             Ui.Call(form, "_hidePlaylistsButton_Click");
             Assert.True(split.Panel2Collapsed);
             Ui.Call(form, "_hidePlaylistsButton_Click");
             Assert.False(split.Panel2Collapsed);
+            Assert.Equal(distance, split.SplitterDistance);
         }
 
         [Fact]
