@@ -88,7 +88,9 @@ namespace MusicSafe
 				track.Bitrate = (uint) mp3.bitrate;
 				track.Comments = mp3.comment;
 				track.Genre = mp3.genre;
-				track.Bitrate = 192;
+				// 192 stands in only when the file gives no bitrate.
+				if (track.Bitrate == 0)
+					track.Bitrate = 192;
 				track.Composer = "";
 				track.DescriptionText = "";
 				// The header length is in seconds and the track length is in milliseconds, so 245
@@ -558,15 +560,17 @@ namespace MusicSafe
 					// A ListViewItem can belong to only one ListView, so a clone is added and the
 					// row stays in the track list.
 					item2 = (ListViewItem) item.Clone();
-					_playlistListView.Items.Add(item2);
 					var track = Program._iPod.Tracks.FindById(Convert.ToInt32(item.SubItems[3].Text));
 					playlist.AddTrack(track);
+					// The row is shown only once its track is in the playlist.
+					_playlistListView.Items.Add(item2);
 				} // foreach	
 				// Saved once after all dropped tracks are added to the playlist.
 				Program._iPod.SaveChanges();
 			} // try
 			catch (Exception ex)
 			{
+				MessageBox.Show("The tracks could not be added to the playlist: " + ex.Message, "Tracks not added");
 			} // catch
 			lv2_mdown = false;
 			lv1_mdown = false;

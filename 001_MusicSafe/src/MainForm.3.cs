@@ -179,10 +179,11 @@ namespace MusicSafe
             WebClient wc = new WebClient();
             wc.Headers.Add("user-agent", "Mozilla/5.0 (Windows; U; Windows NT 6.0; en-US; rv:1.8.1.4) Gecko/20070515 Firefox/2.0.0.4");
             Uri uri = new Uri(Properties.Settings.Default.VersionCheckUrl);
+            Stream stream = null;
 
             try
             {
-                Stream stream = wc.OpenRead(uri);
+                stream = wc.OpenRead(uri);
                 System.IO.StreamReader sr =
                    new System.IO.StreamReader(stream);
                 StringBuilder sb = new StringBuilder();
@@ -213,7 +214,10 @@ namespace MusicSafe
             }
             finally
             {
-               // Runs on every path, including a failed download or parse.
+               // Runs on every path, including a failed download or parse. The reader holds only
+               // the stream, so closing the stream releases both.
+               if (stream != null)
+                   stream.Close();
                wc.Dispose();
             }
         }
@@ -318,11 +322,9 @@ namespace MusicSafe
         private void _filesToAddListView_ColumnClick(object sender, ColumnClickEventArgs e)
   
         {
-            // Set the SortColumn property to the column
-            // number that was clicked
-            lvwColumnSorterString.SortColumn = e.Column;
-            // The sorter instance is shared with the other list views, so its order starts from
-            // whatever state the last clicked view left.
+            // The sorter instance is shared with the other list views, so the same column number
+            // continues from whatever order the last clicked view left; another column starts
+            // ascending.
             this._filesToAddListView.ListViewItemSorter = lvwColumnSorterString;
 
             // Reverse the current sort direction for this column.
@@ -353,9 +355,6 @@ namespace MusicSafe
         private void _sourceListView_ColumnClick(object sender, ColumnClickEventArgs e)
   
         {
-            // Set the SortColumn property to the column
-            // number that was clicked
-            lvwColumnSorterString.SortColumn = e.Column;
             this._sourceListView.ListViewItemSorter = lvwColumnSorterString;
 
             // Reverse the current sort direction for this column.
@@ -385,9 +384,6 @@ namespace MusicSafe
 
         private void _backupListView_ColumnClick(object sender, ColumnClickEventArgs e)
         {
-            // Set the SortColumn property to the column
-            // number that was clicked
-            lvwColumnSorterString.SortColumn = e.Column;
             this._backupListView.ListViewItemSorter = lvwColumnSorterString;
 
             // Reverse the current sort direction for this column.
@@ -723,8 +719,9 @@ namespace MusicSafe
             byte[] numArray = new byte[manifestResourceStream.Length];
             manifestResourceStream.Read(numArray, 0, (int)manifestResourceStream.Length);
             System.Runtime.InteropServices.Marshal.Copy(numArray, 0, data, System.Convert.ToInt32(manifestResourceStream.Length));
+            // The collection reads the font from this memory for as long as it lives, so it stays allocated.
+            pfc.AddMemoryFont(data, System.Convert.ToInt32(manifestResourceStream.Length));
             manifestResourceStream.Close();
-            System.Runtime.InteropServices.Marshal.FreeCoTaskMem(data);
         }
 
         private void SetCustomFonts()
@@ -738,43 +735,52 @@ namespace MusicSafe
         {
             List<string> ListOfSongs = new List<string>();
 
-            // if user wants to include songs in all subdirs
-            if (SubDirsCheckBox.Checked)
+            try
             {
-                // A three-letter pattern such as "*.mp3" also matches longer extensions that start
-                // with it, such as ".mp3x". With AllDirectories, one unreadable subfolder makes
-                // the whole call throw.
-                foreach (string files in Directory.GetFiles(explorerTree1.SelectedPath, "*.mp3", SearchOption.AllDirectories))
-                    ListOfSongs.Add(files);
+                // if user wants to include songs in all subdirs
+                if (SubDirsCheckBox.Checked)
+                {
+                    // A three-letter pattern such as "*.mp3" also matches longer extensions that start
+                    // with it, such as ".mp3x". With AllDirectories, one unreadable subfolder makes
+                    // the whole call throw.
+                    foreach (string files in Directory.GetFiles(explorerTree1.SelectedPath, "*.mp3", SearchOption.AllDirectories))
+                        ListOfSongs.Add(files);
 
-                foreach (string files in Directory.GetFiles(explorerTree1.SelectedPath, "*.m4a", SearchOption.AllDirectories))
-                    ListOfSongs.Add(files);
+                    foreach (string files in Directory.GetFiles(explorerTree1.SelectedPath, "*.m4a", SearchOption.AllDirectories))
+                        ListOfSongs.Add(files);
 
-                foreach (string files in Directory.GetFiles(explorerTree1.SelectedPath, "*.m4v", SearchOption.AllDirectories))
-                    ListOfSongs.Add(files);
+                    foreach (string files in Directory.GetFiles(explorerTree1.SelectedPath, "*.m4v", SearchOption.AllDirectories))
+                        ListOfSongs.Add(files);
 
-                foreach (string files in Directory.GetFiles(explorerTree1.SelectedPath, "*.mp4", SearchOption.AllDirectories))
-                    ListOfSongs.Add(files);
+                    foreach (string files in Directory.GetFiles(explorerTree1.SelectedPath, "*.mp4", SearchOption.AllDirectories))
+                        ListOfSongs.Add(files);
 
-                foreach (string files in Directory.GetFiles(explorerTree1.SelectedPath, "*.wav", SearchOption.AllDirectories))
-                    ListOfSongs.Add(files);
-               }
-            else
+                    foreach (string files in Directory.GetFiles(explorerTree1.SelectedPath, "*.wav", SearchOption.AllDirectories))
+                        ListOfSongs.Add(files);
+                   }
+                else
+                {
+                    foreach (string files in Directory.GetFiles(explorerTree1.SelectedPath, "*.mp3", SearchOption.TopDirectoryOnly))
+                        ListOfSongs.Add(files);
+
+                    foreach (string files in Directory.GetFiles(explorerTree1.SelectedPath, "*.m4a", SearchOption.TopDirectoryOnly))
+                        ListOfSongs.Add(files);
+
+                    foreach (string files in Directory.GetFiles(explorerTree1.SelectedPath, "*.m4v", SearchOption.TopDirectoryOnly))
+                        ListOfSongs.Add(files);
+
+                    foreach (string files in Directory.GetFiles(explorerTree1.SelectedPath, "*.mp4", SearchOption.TopDirectoryOnly))
+                        ListOfSongs.Add(files);
+
+                    foreach (string files in Directory.GetFiles(explorerTree1.SelectedPath, "*.wav", SearchOption.TopDirectoryOnly))
+                        ListOfSongs.Add(files);
+                }
+            }
+            catch (UnauthorizedAccessException exc)
             {
-                foreach (string files in Directory.GetFiles(explorerTree1.SelectedPath, "*.mp3", SearchOption.TopDirectoryOnly))
-                    ListOfSongs.Add(files);
-
-                foreach (string files in Directory.GetFiles(explorerTree1.SelectedPath, "*.m4a", SearchOption.TopDirectoryOnly))
-                    ListOfSongs.Add(files);
-
-                foreach (string files in Directory.GetFiles(explorerTree1.SelectedPath, "*.m4v", SearchOption.TopDirectoryOnly))
-                    ListOfSongs.Add(files);
-
-                foreach (string files in Directory.GetFiles(explorerTree1.SelectedPath, "*.mp4", SearchOption.TopDirectoryOnly))
-                    ListOfSongs.Add(files);
-
-                foreach (string files in Directory.GetFiles(explorerTree1.SelectedPath, "*.wav", SearchOption.TopDirectoryOnly))
-                    ListOfSongs.Add(files);
+                // One unreadable folder fails the whole listing, so nothing is added.
+                MessageBox.Show(exc.Message + "  Please choose a folder that can be read and try again.", "Folder not readable");
+                return;
             }
             
 
@@ -837,7 +843,7 @@ namespace MusicSafe
             {
 
                 // The same image is applied to every selected track. A failure on one track is
-                // swallowed so the rest are still processed.
+                // reported and the rest are still processed.
                 foreach (ListViewItem item in _iPodTrackListView.SelectedItems)
                 {
                     Track track = Program._iPod.Tracks.FindById(System.Convert.ToInt32(item.SubItems[3].Text));
@@ -850,6 +856,7 @@ namespace MusicSafe
                         }
                         catch (Exception ex)
                         {
+                            MessageBox.Show("The artwork of " + track.Title + " could not be set: " + ex.Message, "Artwork not set");
                         }
                     }
                 }

@@ -809,7 +809,8 @@ namespace MusicSafe
 		
 		private void LoadRestorePoints()
 		{
-			//load the backup restore points in the restore points listview
+			//load the backup restore points in the restore points listview, in place of any listed before
+			_restoreListView.Items.Clear();
 			FileInfo[] fi = new FileInfo[IPodBackup.NumberBackupsToKeep];
 			fi = IPodBackup.GetBackups(Program._iPod);
 			if (fi != null)
@@ -921,9 +922,9 @@ namespace MusicSafe
 					Program._iPod.Eject();
 					this.Close();
 				}
-				catch(Exception)
+				catch(Exception exc)
 				{
-					//do nothing
+					MessageBox.Show("The iPod could not be ejected: " + exc.Message, "Eject failed");
 				}
 				
 			}
@@ -965,9 +966,9 @@ namespace MusicSafe
 				}
 				if(!exists)
 				{
-					// Only names ending in mp3, m4a, m4v or mp4 are listed, compared
-					// case-sensitively. .wav files picked through the dialog filter are not added.
-					if(s.EndsWith("mp3") || s.EndsWith("m4a") || s.EndsWith("m4v") || s.EndsWith("mp4"))
+					// Only names ending in one of the dialog filter's extensions are listed, in any case.
+					string lower = s.ToLower();
+					if(lower.EndsWith("mp3") || lower.EndsWith("m4a") || lower.EndsWith("m4v") || lower.EndsWith("mp4") || lower.EndsWith("wav"))
 					{
 						ListViewItem item = new ListViewItem(s);
 						_filesToAddListView.Items.Add(item);

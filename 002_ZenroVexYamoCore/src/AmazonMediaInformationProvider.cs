@@ -89,6 +89,11 @@ namespace ZenroVex.Yamo.Core
 					myEngine.Say("Service temporarily unavailable");
 				return false;
 			}
+			finally
+			{
+				webClient.Dispose();
+				awsService.Dispose();
+			}
 			
 			return false;
 		}

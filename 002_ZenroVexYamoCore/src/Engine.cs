@@ -71,7 +71,7 @@ namespace ZenroVex.Yamo.Core
 		/// </summary>
 		public void Stop()
 		{
-			if(myThread.IsAlive)
+			if(myThread != null && myThread.IsAlive)
 			{
 				// The worker loops poll this flag. Join waits for them to return, and the flag is
 				// cleared so the next run is not stopped at once.
@@ -199,6 +199,9 @@ namespace ZenroVex.Yamo.Core
 			myLog = new StreamWriter(Path.Combine(myOptions.LibraryRoot, "YamoLog.txt"));
 			try
 			{
+				// Each run counts from 0, and every music file under the root is an equal share of 100.
+				myProgress = 0;
+				myProgressIncrement = 100f / CountMusicFiles(new DirectoryInfo(myOptions.LibraryRoot));
 				// This entry point runs only the album art download, which does its own library scan.
 				DownloadAlbumArt();
 			}
@@ -625,7 +628,13 @@ namespace ZenroVex.Yamo.Core
 			{
 				RemoveEmptyFolders(subDir);
 			}
-			if(dir.GetDirectories().Length == 0) // If there are no subdirs
+			// Subfolders that are irrelevant items go with the other irrelevant items below.
+			int subDirCount = dir.GetDirectories().Length;
+			foreach(string irrelevantItem in myOptions.IrrelevantFilesAndFolders)
+			{
+				subDirCount -= dir.GetDirectories(irrelevantItem).Length;
+			}
+			if(subDirCount <= 0) // If there are no subdirs but irrelevant ones
 			{
 				// Get rid of files in the directory
 				foreach(string irrelevantItem in myOptions.IrrelevantFilesAndFolders)
@@ -636,7 +645,7 @@ namespace ZenroVex.Yamo.Core
 					}
 					foreach(DirectoryInfo folder in dir.GetDirectories(irrelevantItem))
 					{
-						folder.Delete();
+						folder.Delete(true);
 					}
 				}
 				if(dir.GetFiles().Length == 0) // If there are no files

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Microsoft.VisualBasic.Compatibility.VB6;
 using SharePodLib;
@@ -21,6 +22,15 @@ namespace MusicSafe.Tests
         {
             _device.Dispose();
         }
+
+        [DllImport("libc")]
+        private static extern int chmod(string path, int mode);
+
+        [DllImport("libc")]
+        private static extern uint geteuid();
+
+        [DllImport("libc")]
+        private static extern int seteuid(uint euid);
 
         private static ListView Tracks(MainForm form)
         {
@@ -196,6 +206,28 @@ namespace MusicSafe.Tests
 
             Ui.Get<ExplorerTree>(form, "explorerTree1").SelectedPath = source;
             Ui.Get<CheckBox>(form, "SubDirsCheckBox").Checked = true;
+            string locked = Path.Combine(source, "locked");
+            Directory.CreateDirectory(locked);
+            chmod(locked, 0);
+            using (Dialogs dialogs = new Dialogs("OK"))
+            {
+                // Root reads every folder, so the listing runs as an ordinary user for a moment.
+                bool root = geteuid() == 0;
+                if (root)
+                    seteuid(65534);
+                try
+                {
+                    Ui.Call(form, "button3_Click");
+                }
+                finally
+                {
+                    if (root)
+                        seteuid(0);
+                }
+                Assert.Contains("denied", dialogs.Seen.Single());
+            }
+            Assert.Empty(Ui.Get<ListView>(form, "_filesToAddListView").Items);
+            Directory.Delete(locked);
             Ui.Call(form, "button3_Click");
             Assert.Equal(3, Ui.Get<ListView>(form, "_filesToAddListView").Items.Count);
 
