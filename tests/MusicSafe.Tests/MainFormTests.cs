@@ -321,7 +321,6 @@ namespace MusicSafe.Tests
                     Ui.Call(form, "_deleteFileButton_Click");
             }
             ListView restorePoints = Ui.Get<ListView>(form, "_restoreListView");
-            restorePoints.Items.Clear();
             Ui.Call(form, "LoadRestorePoints");
             Ui.Call(form, "_restoreIpodButton_Click");
 
