@@ -46,7 +46,7 @@ namespace MusicSafe
 		/// <summary>
 		/// A collection that stores your fonts.
 		/// </summary>
-		static System.Drawing.Text.PrivateFontCollection pfc = new System.Drawing.Text.PrivateFontCollection();
+		static System.Drawing.Text.PrivateFontCollection fontCollection = new System.Drawing.Text.PrivateFontCollection();
 		
 		/// <summary>
 		/// A brush to draw the text.

@@ -173,7 +173,7 @@ namespace MusicSafe
 			_restoreFilesPanel.Show();
 		}
 
-		private void _organizeButton_Click(object sender, EventArgs e)
+		private void _albumArtButton_Click(object sender, EventArgs e)
 		{
 			HideAllPanels();
 			_organizePanel.Show();
@@ -283,7 +283,7 @@ namespace MusicSafe
 			} // if
 		}
 
-		private void button2_Click(object sender, EventArgs e)
+		private void _selectFolderButton_Click(object sender, EventArgs e)
 		{
 			var folder = new FolderBrowserDialog();
 			folder.SelectedPath = _selectedFolderLabel.Text;
@@ -381,7 +381,7 @@ namespace MusicSafe
 			SetHardDriveInfo();
 		}
 
-		private void radioButton2_CheckedChanged(object sender, EventArgs e)
+		private void _playlistRadioButton_CheckedChanged(object sender, EventArgs e)
 		{
 			var rb = (RadioButton) sender;
 			// ListView.Clear removes the columns as well as the items.
@@ -457,14 +457,14 @@ namespace MusicSafe
 		private void _iPodTrackListView_MouseUp(object sender, MouseEventArgs e)
 		{
 			// Mouse up ends a possible drag and makes both lists drop targets again.
-			lv1_mdown = false;
+			_trackListMouseDown = false;
 			_playlistListView.AllowDrop = true;
 			_iPodTrackListView.AllowDrop = true;
 		}
 
 		private void _iPodTrackListView_MouseMove(object sender, MouseEventArgs e)
 		{
-			if (!lv1_mdown)
+			if (!_trackListMouseDown)
 				return;
 
 			if (e.Button == MouseButtons.Right)
@@ -482,7 +482,7 @@ namespace MusicSafe
 
 		private void _iPodTrackListView_MouseDown(object sender, MouseEventArgs e)
 		{
-			lv1_mdown = true;
+			_trackListMouseDown = true;
 			// The source list cannot accept a drop while its own drag is starting, so items are
 			// not dropped back onto themselves.
 			_iPodTrackListView.AllowDrop = false;
@@ -506,20 +506,20 @@ namespace MusicSafe
 			catch (Exception ex)
 			{
 			} // catch
-			lv1_mdown = false;
-			lv2_mdown = false;
+			_trackListMouseDown = false;
+			_playlistMouseDown = false;
 		}
 
 		private void _playlistListView_MouseUp(object sender, MouseEventArgs e)
 		{
-			lv2_mdown = false;
+			_playlistMouseDown = false;
 			_playlistListView.AllowDrop = true;
 			_iPodTrackListView.AllowDrop = true;
 		}
 
 		private void _playlistListView_MouseMove(object sender, MouseEventArgs e)
 		{
-			if (!lv2_mdown)
+			if (!_playlistMouseDown)
 				return;
 
 			if (e.Button == MouseButtons.Right)
@@ -535,7 +535,7 @@ namespace MusicSafe
 
 		private void _playlistListView_MouseDown(object sender, MouseEventArgs e)
 		{
-			lv2_mdown = true;
+			_playlistMouseDown = true;
 			_playlistListView.AllowDrop = false;
 		}
 
@@ -572,8 +572,8 @@ namespace MusicSafe
 			{
 				MessageBox.Show("The tracks could not be added to the playlist: " + ex.Message, "Tracks not added");
 			} // catch
-			lv2_mdown = false;
-			lv1_mdown = false;
+			_playlistMouseDown = false;
+			_trackListMouseDown = false;
 		}
 
 		/// <summary>
@@ -777,7 +777,7 @@ namespace MusicSafe
 						_positionTrackBar.Minimum = 0;
 						// The track bar works in whole seconds of the track duration.
 						_positionTrackBar.Maximum = Convert.ToInt32(audiofile.Duration);
-                        timer1.Enabled = true;
+                        _playbackTimer.Enabled = true;
                         _positionTrackBar.Enabled = true;
 					} // try
 					catch (Microsoft.DirectX.DirectXException ex)
@@ -803,7 +803,7 @@ namespace MusicSafe
 				audiofile.Stop();
 				paused = false;
 			    _pauseButton.Enabled = false;
-                timer1.Enabled = false;
+                _playbackTimer.Enabled = false;
                 _positionTrackBar.Value = 0;
                 _positionTrackBar.Enabled = false;
                 _currentTimeLabel.Text = "00:00";
@@ -819,11 +819,11 @@ namespace MusicSafe
 
 		private void _positionTrackBar_Scroll(object sender, EventArgs e)
 		{
-			// Set while the user drags, so timer1_Tick does not move the thumb under the mouse.
+			// Set while the user drags, so _playbackTimer_Tick does not move the thumb under the mouse.
 			_scrolling = true;
 		}
 
-		private void _positionTrackBar_MouseUp_1(object sender, MouseEventArgs e)
+		private void _positionTrackBar_MouseUp(object sender, MouseEventArgs e)
 		{
 			if (_scrolling)
 			{
@@ -839,7 +839,7 @@ namespace MusicSafe
 			} // if
 		}
 
-		private void timer1_Tick(object sender, EventArgs e)
+		private void _playbackTimer_Tick(object sender, EventArgs e)
 		{
 			if (!_scrolling)
 			{
@@ -851,7 +851,7 @@ namespace MusicSafe
 			}
 		}
 
-		private void button1_Click_1(object sender, EventArgs e)
+		private void _albumArtFolderButton_Click(object sender, EventArgs e)
 		{
 			var folder = new FolderBrowserDialog();
             
@@ -863,7 +863,7 @@ namespace MusicSafe
 			_applyButton.Enabled = false;
 		}
 
-		private void button2_Click_1(object sender, EventArgs e)
+		private void _downloadAlbumArtButton_Click(object sender, EventArgs e)
 		{
 			var options = new Options();
 			var engine = new Engine();
@@ -876,7 +876,7 @@ namespace MusicSafe
 			}
 			// Disabled while the engine runs, because DoEvents below can process another click on
 			// this button.
-			button2.Enabled = false;
+			_downloadAlbumArtButton.Enabled = false;
 			// Enabled again only when this run saves a cover.
 			_applyButton.Enabled = false;
 			engine.EngineEvent += new EngineEventHandler(engine_EngineEvent);
@@ -893,7 +893,7 @@ namespace MusicSafe
 				Application.DoEvents();
 				Thread.Sleep(500);
 			} // while
-			button2.Enabled = true;
+			_downloadAlbumArtButton.Enabled = true;
 			downloadedalbum = engine.downloadedalbum;
 			// The engine leaves a log in the library folder. It is deleted afterwards, and a
 			// failed delete is ignored.
@@ -974,7 +974,7 @@ namespace MusicSafe
             } // if
         }
 
-		private void comboBox1_SelectedIndexChanged(object sender, EventArgs e)
+		private void _backupTypeComboBox_SelectedIndexChanged(object sender, EventArgs e)
 		{
 			RefreshBackupListViews();
 		}

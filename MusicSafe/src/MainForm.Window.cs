@@ -137,9 +137,9 @@ namespace MusicSafe
                     this.Text = "Tunewell Labs - " + license.DaysLeft.Days + " days left in evaluation";
 
                 // Save initial width so it will be restored later
-                _savedPlaylistWidth2 = splitContainer1.SplitterDistance;
+                _savedPlaylistWidth2 = _playlistSplitContainer.SplitterDistance;
                 // Closed only on the valid-licence path.
-                ssform.Close();
+                splashScreen.Close();
                 CheckForNewVersion();
             }
             else
@@ -238,18 +238,18 @@ namespace MusicSafe
             Stream icon;
             Assembly myAssembly = Assembly.GetExecutingAssembly();
 
-            if (splitContainer1.Panel2Collapsed == true)
+            if (_playlistSplitContainer.Panel2Collapsed == true)
             {
                 // The icon shows the action the next click will perform.
                 icon = myAssembly.GetManifestResourceStream("MusicSafe.buttons.HidePlaylists.png");
                 _hidePlaylistsButton.BackgroundImage = new System.Drawing.Bitmap(icon);
 
-                splitContainer1.Panel2.Show();
-                splitContainer1.Panel2Collapsed = false;
+                _playlistSplitContainer.Panel2.Show();
+                _playlistSplitContainer.Panel2Collapsed = false;
 
                 // Reposition the splitter distance, once Panel2 is no longer collapsed (Mono
                 // ignores it before).
-                splitContainer1.SplitterDistance = _savedPlaylistWidth;
+                _playlistSplitContainer.SplitterDistance = _savedPlaylistWidth;
             }
             else
             {
@@ -258,11 +258,11 @@ namespace MusicSafe
 
                 // The width is saved before the splitter is pushed to the form's edge, so the show
                 // branch can put it back.
-                _savedPlaylistWidth = splitContainer1.SplitterDistance;
-                splitContainer1.SplitterDistance = this.Width;
-                _savedPlaylistWidth2 = splitContainer1.SplitterDistance;
-                splitContainer1.Panel2.Hide();
-                splitContainer1.Panel2Collapsed = true;
+                _savedPlaylistWidth = _playlistSplitContainer.SplitterDistance;
+                _playlistSplitContainer.SplitterDistance = this.Width;
+                _savedPlaylistWidth2 = _playlistSplitContainer.SplitterDistance;
+                _playlistSplitContainer.Panel2.Hide();
+                _playlistSplitContainer.Panel2Collapsed = true;
 
             }
         }
@@ -285,10 +285,10 @@ namespace MusicSafe
                         // from Artwork[0] is caught here, and the picture box, cleared first,
                         // then stays empty.
                         _artistPlayingLabel.Text = t.Artist;
-                        _albumPlaylistLabel.Text = t.Album;
+                        _albumPlayingLabel.Text = t.Album;
                         _trackDurationLabel.Text = t.Length.ToString();
-                        pictureBox1.Image = null;
-                        pictureBox1.Image = (Image)t.Artwork[0].LoadFromFile();
+                        _trackArtworkPictureBox.Image = null;
+                        _trackArtworkPictureBox.Image = (Image)t.Artwork[0].LoadFromFile();
                     }
                     catch (Exception ex)
                     {
@@ -423,7 +423,7 @@ namespace MusicSafe
             this.ResumeLayout();
         }
 
-        private void contextMenuStrip1_Opening(object sender, CancelEventArgs e)
+        private void _iPodTrackContextMenuStrip_Opening(object sender, CancelEventArgs e)
         {
             // The menu opens only with a selection, so its commands always have rows to act on.
             if (_iPodTrackListView.SelectedItems.Count == 0)
@@ -630,25 +630,25 @@ namespace MusicSafe
             }
         }
 
-        private void button4_Click(object sender, EventArgs e)
+        private void _aboutButton_Click(object sender, EventArgs e)
         {
             AboutForm f = new AboutForm(this);
             f.Show();
         }
 
-        private void explorerTree1_PathChanged(object sender, EventArgs e)
+        private void _explorerTree_PathChanged(object sender, EventArgs e)
         {
-            fileListBox1.Path = explorerTree1.SelectedPath;
+            _fileListBox.Path = _explorerTree.SelectedPath;
         }
 
-        private void button5_Click(object sender, EventArgs e)
+        private void _addSelectedFilesButton_Click(object sender, EventArgs e)
         {
             bool exists = false;
             // Items in the file list box are bare names, so the folder path is prefixed to build
             // the full path stored and compared.
-            string path = explorerTree1.SelectedPath + "\\";
+            string path = _explorerTree.SelectedPath + "\\";
 
-            foreach (string item in fileListBox1.SelectedItems)
+            foreach (string item in _fileListBox.SelectedItems)
             {
                 // Check to see if it already exists in the To Add ListView
                 foreach (ListViewItem listviewitem in _filesToAddListView.Items)
@@ -702,7 +702,7 @@ namespace MusicSafe
             _filesSizeLabel.Text = totalMB.ToString("0.00") + " MB";
         }
 
-        private void button6_Click(object sender, EventArgs e)
+        private void _registerButton_Click(object sender, EventArgs e)
         {
             string link = MainForm.BuyLink;
             // The browser is launched only for a non-empty link.
@@ -720,18 +720,18 @@ namespace MusicSafe
             manifestResourceStream.Read(numArray, 0, (int)manifestResourceStream.Length);
             System.Runtime.InteropServices.Marshal.Copy(numArray, 0, data, System.Convert.ToInt32(manifestResourceStream.Length));
             // The collection reads the font from this memory for as long as it lives, so it stays allocated.
-            pfc.AddMemoryFont(data, System.Convert.ToInt32(manifestResourceStream.Length));
+            fontCollection.AddMemoryFont(data, System.Convert.ToInt32(manifestResourceStream.Length));
             manifestResourceStream.Close();
         }
 
         private void SetCustomFonts()
         {
-            // Needs at least one family in pfc, or indexing Families[0] throws.
-            FontFamily family = pfc.Families[0];
-            MainForm.fn = new Font(family, 12f, FontStyle.Regular);
+            // Needs at least one family in fontCollection, or indexing Families[0] throws.
+            FontFamily family = fontCollection.Families[0];
+            MainForm.customFont = new Font(family, 12f, FontStyle.Regular);
         }
 
-        private void button3_Click(object sender, EventArgs e)
+        private void _addWholeFolderButton_Click(object sender, EventArgs e)
         {
             List<string> ListOfSongs = new List<string>();
 
@@ -743,36 +743,36 @@ namespace MusicSafe
                     // A three-letter pattern such as "*.mp3" also matches longer extensions that start
                     // with it, such as ".mp3x". With AllDirectories, one unreadable subfolder makes
                     // the whole call throw.
-                    foreach (string files in Directory.GetFiles(explorerTree1.SelectedPath, "*.mp3", SearchOption.AllDirectories))
+                    foreach (string files in Directory.GetFiles(_explorerTree.SelectedPath, "*.mp3", SearchOption.AllDirectories))
                         ListOfSongs.Add(files);
 
-                    foreach (string files in Directory.GetFiles(explorerTree1.SelectedPath, "*.m4a", SearchOption.AllDirectories))
+                    foreach (string files in Directory.GetFiles(_explorerTree.SelectedPath, "*.m4a", SearchOption.AllDirectories))
                         ListOfSongs.Add(files);
 
-                    foreach (string files in Directory.GetFiles(explorerTree1.SelectedPath, "*.m4v", SearchOption.AllDirectories))
+                    foreach (string files in Directory.GetFiles(_explorerTree.SelectedPath, "*.m4v", SearchOption.AllDirectories))
                         ListOfSongs.Add(files);
 
-                    foreach (string files in Directory.GetFiles(explorerTree1.SelectedPath, "*.mp4", SearchOption.AllDirectories))
+                    foreach (string files in Directory.GetFiles(_explorerTree.SelectedPath, "*.mp4", SearchOption.AllDirectories))
                         ListOfSongs.Add(files);
 
-                    foreach (string files in Directory.GetFiles(explorerTree1.SelectedPath, "*.wav", SearchOption.AllDirectories))
+                    foreach (string files in Directory.GetFiles(_explorerTree.SelectedPath, "*.wav", SearchOption.AllDirectories))
                         ListOfSongs.Add(files);
                    }
                 else
                 {
-                    foreach (string files in Directory.GetFiles(explorerTree1.SelectedPath, "*.mp3", SearchOption.TopDirectoryOnly))
+                    foreach (string files in Directory.GetFiles(_explorerTree.SelectedPath, "*.mp3", SearchOption.TopDirectoryOnly))
                         ListOfSongs.Add(files);
 
-                    foreach (string files in Directory.GetFiles(explorerTree1.SelectedPath, "*.m4a", SearchOption.TopDirectoryOnly))
+                    foreach (string files in Directory.GetFiles(_explorerTree.SelectedPath, "*.m4a", SearchOption.TopDirectoryOnly))
                         ListOfSongs.Add(files);
 
-                    foreach (string files in Directory.GetFiles(explorerTree1.SelectedPath, "*.m4v", SearchOption.TopDirectoryOnly))
+                    foreach (string files in Directory.GetFiles(_explorerTree.SelectedPath, "*.m4v", SearchOption.TopDirectoryOnly))
                         ListOfSongs.Add(files);
 
-                    foreach (string files in Directory.GetFiles(explorerTree1.SelectedPath, "*.mp4", SearchOption.TopDirectoryOnly))
+                    foreach (string files in Directory.GetFiles(_explorerTree.SelectedPath, "*.mp4", SearchOption.TopDirectoryOnly))
                         ListOfSongs.Add(files);
 
-                    foreach (string files in Directory.GetFiles(explorerTree1.SelectedPath, "*.wav", SearchOption.TopDirectoryOnly))
+                    foreach (string files in Directory.GetFiles(_explorerTree.SelectedPath, "*.wav", SearchOption.TopDirectoryOnly))
                         ListOfSongs.Add(files);
                 }
             }

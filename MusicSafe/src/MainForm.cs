@@ -38,8 +38,8 @@ namespace MusicSafe
 		/// This starts non-signalled, so waiters block until progress completion sets it.
 		/// </summary>
 		public ManualResetEvent progressCompleteEvent;
-		private bool lv1_mdown = false;
-		private bool lv2_mdown = false;
+		private bool _trackListMouseDown = false;
+		private bool _playlistMouseDown = false;
 		private Audio audiofile = null;
 		private bool paused;
 		private string downloadedalbum;
@@ -47,7 +47,7 @@ namespace MusicSafe
 		public AssemblyName _assemblyName;
 		
 		//license on splash form
-		public static SplashScreenForm ssform;
+		public static SplashScreenForm splashScreen;
 
 		//splitter position
 		private static int _savedPlaylistWidth;
@@ -64,7 +64,7 @@ namespace MusicSafe
 		private bool _scrolling = false;
 
 		//font settings
-		public static Font fn;
+		public static Font customFont;
 
 		private string searchstr = "";
 
@@ -79,7 +79,7 @@ namespace MusicSafe
 		private ColumnHeader columnHeader1;
 		private ColumnHeader columnHeader2;
 		private ColumnHeader columnHeader3;
-		private ContextMenuStrip contextMenuStrip1;
+		private ContextMenuStrip _iPodTrackContextMenuStrip;
 		private ToolStripMenuItem downloadToolStripMenuItem;
 		private ColumnHeader columnHeader4;
 		private Button _backupOptionsButton;
@@ -120,7 +120,7 @@ namespace MusicSafe
 		private Label label16;
 		private ContextMenuStrip _filesToAddContextMenuStrip;
 		private ToolStripMenuItem removeFileFromListToolStripMenuItem;
-		private SplitContainer splitContainer1;
+		private SplitContainer _playlistSplitContainer;
 		private Button _deleteFileButton;
 		private ToolStripMenuItem editTrackTagsToolStripMenuItem;
 		private Button _stopButton;
@@ -128,11 +128,11 @@ namespace MusicSafe
 		private Button _pauseButton;
 		private Button _albumArtButton;
 		private Panel _organizePanel;
-		private Button button1;
+		private Button _albumArtFolderButton;
 		private Label label21;
 		private Label label22;
 		private Label label23;
-		private Button button2;
+		private Button _downloadAlbumArtButton;
 		private Label label24;
 		private Label _albumArtFolderLabel;
 		private TextBox _albumArtStatusTextBox;
@@ -146,11 +146,11 @@ namespace MusicSafe
 		private ToolStripMenuItem removeFromListToolStripMenuItem;
 		private Button _hidePlaylistsButton;
 		private TrackBar _positionTrackBar;
-		private System.Windows.Forms.Timer timer1;
+		private System.Windows.Forms.Timer _playbackTimer;
 		private Label _artistPlayingLabel;
 		private Label _trackPlayingLabel;
 		private Label _trackDurationLabel;
-		private Label _albumPlaylistLabel;
+		private Label _albumPlayingLabel;
 		private Label label29;
 		private Label label30;
 		private Label label31;
@@ -165,10 +165,10 @@ namespace MusicSafe
 		private ComboBox _searchComboBox;
 		private Label _searchLabel;
 		private System.Windows.Forms.Timer _searchTimer;
-		private Button button4;
-		private WindowsExplorer.ExplorerTree explorerTree1;
-		private Microsoft.VisualBasic.Compatibility.VB6.FileListBox fileListBox1;
-		private Button button5;
+		private Button _aboutButton;
+		private WindowsExplorer.ExplorerTree _explorerTree;
+		private Microsoft.VisualBasic.Compatibility.VB6.FileListBox _fileListBox;
+		private Button _addSelectedFilesButton;
 		private ComboBox _backupTypeComboBox;
 		private Label label27;
 		private Label label26;
@@ -200,7 +200,7 @@ namespace MusicSafe
 		private Label _filesSizeLabel;
 		private Label label20;
 		private SplitContainer splitContainer3;
-		private Button button3;
+		private Button _addWholeFolderButton;
 		private CheckBox SubDirsCheckBox;
 		private Label label34;
 		private GroupBox _formatGroupBox;
@@ -210,7 +210,7 @@ namespace MusicSafe
 		private Label label35;
 		private RadioButton _artistAlbumTitleRadioButton;
 		private Label label37;
-		private PictureBox pictureBox1;
+		private PictureBox _trackArtworkPictureBox;
 		private ToolStripMenuItem setTrackArtworkToolStripMenuItem;
 		private Button _applyButton;
 		private Label label39;
@@ -301,8 +301,8 @@ namespace MusicSafe
 
 		public MainForm()
 		{
-				ssform = new SplashScreenForm();
-				ssform.Show();
+				splashScreen = new SplashScreenForm();
+				splashScreen.Show();
 				InitializeComponent();
 				// Validate throws LicenseException when no valid license is found, so the form is
 				// never built without a license object.
@@ -375,7 +375,7 @@ namespace MusicSafe
 				}
 				
 				//setup the path shown in browse folder dialog
-				explorerTree1.SelectedPath = Environment.GetFolderPath(Environment.SpecialFolder.MyMusic);
+				_explorerTree.SelectedPath = Environment.GetFolderPath(Environment.SpecialFolder.MyMusic);
 				
 				//buy link
 				_buyLink = GetBuyLink();
@@ -450,7 +450,7 @@ namespace MusicSafe
 				}
 				
 				//setup the path shown in browse folder dialog
-				explorerTree1.SelectedPath = Environment.GetFolderPath(Environment.SpecialFolder.MyMusic);
+				_explorerTree.SelectedPath = Environment.GetFolderPath(Environment.SpecialFolder.MyMusic);
 				
 				//clear out filesSize
 				_filesSizeLabel.Text = "0.0 MB";
@@ -460,7 +460,7 @@ namespace MusicSafe
 				
 				// These are re-enabled here because DisableUI turns them off when the device goes
 				// away.
-				button5.Enabled = true;
+				_addSelectedFilesButton.Enabled = true;
 				_addFilesButton.Enabled = true;
 				
 		}
@@ -476,7 +476,7 @@ namespace MusicSafe
                 _sourceListView.Items.Clear();
                 _restoreListView.Items.Clear();
 
-				button5.Enabled = false;
+				_addSelectedFilesButton.Enabled = false;
 				_addFilesButton.Enabled = false;
 		}
 		
@@ -663,8 +663,8 @@ namespace MusicSafe
 		}
 					
 		/// <summary>
-		/// Clearing pictureBox1 here means switching panels never leaves artwork from the previous
-		/// panel on screen.
+		/// Clearing _trackArtworkPictureBox here means switching panels never leaves artwork from the
+		/// previous panel on screen.
 		/// </summary>
 		private void HideAllPanels()
 		{
@@ -672,7 +672,7 @@ namespace MusicSafe
 				{
 					p.Hide();
 				}
-				pictureBox1.Image = null;
+				_trackArtworkPictureBox.Image = null;
 		}
 		
 		private string GetBuyLink()
@@ -933,7 +933,7 @@ namespace MusicSafe
 		
 		#endregion
 		
-		private void button1_Click(object sender, EventArgs e)
+		private void _selectFilesButton_Click(object sender, EventArgs e)
 		{
 			OpenFileDialog fileRestore = new OpenFileDialog();
 			// CheckFileExists is off, so typed names that do not exist still come back. Only the

@@ -60,8 +60,8 @@ namespace MusicSafe.Tests
         {
             foreach (Form form in _forms)
                 form.Dispose();
-            if (MainForm.ssform != null)
-                MainForm.ssform.Dispose();
+            if (MainForm.splashScreen != null)
+                MainForm.splashScreen.Dispose();
             Environment.SetEnvironmentVariable("IPOD_ROOT", null);
             Program._iPod = null;
             Directory.Delete(Path.GetDirectoryName(Root), true);

@@ -171,18 +171,18 @@ namespace MusicSafe.Tests
             MainForm form = _device.OpenMainForm();
             Ui.Call(form, "_restoreFilesButton_Click");
 
-            Ui.Get<ExplorerTree>(form, "explorerTree1").SelectedPath = source;
-            FileListBox files = Ui.Get<FileListBox>(form, "fileListBox1");
+            Ui.Get<ExplorerTree>(form, "_explorerTree").SelectedPath = source;
+            FileListBox files = Ui.Get<FileListBox>(form, "_fileListBox");
             ListView toAdd = Ui.Get<ListView>(form, "_filesToAddListView");
             files.SetSelected(files.Items.IndexOf("Unpicked.mp3"), true);
-            Ui.Call(form, "button5_Click");
+            Ui.Call(form, "_addSelectedFilesButton_Click");
             Ui.Select(toAdd, 0);
             Ui.Call(form, "removeFileFromListToolStripMenuItem_Click");
             Assert.Equal("0.00 MB", Ui.Get<Label>(form, "_filesSizeLabel").Text);
 
             files.ClearSelected();
             files.SetSelected(files.Items.IndexOf("Fresh.mp3"), true);
-            Ui.Call(form, "button5_Click");
+            Ui.Call(form, "_addSelectedFilesButton_Click");
             Ui.Call(form, "_addFilesButton_Click");
 
             Track fresh = Program._iPod.Tracks.Single();
@@ -204,7 +204,7 @@ namespace MusicSafe.Tests
             MainForm form = _device.OpenMainForm();
             Ui.Call(form, "_restoreFilesButton_Click");
 
-            Ui.Get<ExplorerTree>(form, "explorerTree1").SelectedPath = source;
+            Ui.Get<ExplorerTree>(form, "_explorerTree").SelectedPath = source;
             Ui.Get<CheckBox>(form, "SubDirsCheckBox").Checked = true;
             string locked = Path.Combine(source, "locked");
             Directory.CreateDirectory(locked);
@@ -217,7 +217,7 @@ namespace MusicSafe.Tests
                     seteuid(65534);
                 try
                 {
-                    Ui.Call(form, "button3_Click");
+                    Ui.Call(form, "_addWholeFolderButton_Click");
                 }
                 finally
                 {
@@ -228,7 +228,7 @@ namespace MusicSafe.Tests
             }
             Assert.Empty(Ui.Get<ListView>(form, "_filesToAddListView").Items);
             Directory.Delete(locked);
-            Ui.Call(form, "button3_Click");
+            Ui.Call(form, "_addWholeFolderButton_Click");
             Assert.Equal(3, Ui.Get<ListView>(form, "_filesToAddListView").Items.Count);
 
             using (Dialogs dialogs = new Dialogs("OK"))
@@ -343,11 +343,11 @@ namespace MusicSafe.Tests
             Directory.CreateDirectory(folder);
             Mp3.Write(folder, "Intro", "The Testers", "Blank Album", 1);
             MainForm form = _device.OpenMainForm();
-            Ui.Call(form, "_organizeButton_Click");
+            Ui.Call(form, "_albumArtButton_Click");
             Ui.Get<Label>(form, "_albumArtFolderLabel").Text = folder;
 
             using (new CoverService())
-                Ui.Call(form, "button2_Click_1");
+                Ui.Call(form, "_downloadAlbumArtButton_Click");
 
             Assert.Equal("Searching cover art for album Blank Album...\r\nDownloading...\r\nDownloaded.\r\nFinished!\r\n",
                 Ui.Get<TextBox>(form, "_albumArtStatusTextBox").Text);
@@ -361,11 +361,11 @@ namespace MusicSafe.Tests
             Ui.Select(Tracks(form), 1);
             Ui.Select(Tracks(form), 0);
             Assert.Equal("Intro", Ui.Get<Label>(form, "_trackPlayingLabel").Text);
-            Assert.NotNull(Ui.Get<PictureBox>(form, "pictureBox1").Image);
+            Assert.NotNull(Ui.Get<PictureBox>(form, "_trackArtworkPictureBox").Image);
             Ui.Select(Tracks(form), 1);
-            Assert.Null(Ui.Get<PictureBox>(form, "pictureBox1").Image);
+            Assert.Null(Ui.Get<PictureBox>(form, "_trackArtworkPictureBox").Image);
 
-            Ui.Call(form, "button2_Click_1");
+            Ui.Call(form, "_downloadAlbumArtButton_Click");
             Assert.EndsWith("there is already a Folder.jpg file in the selected directory\r\n", Ui.Get<TextBox>(form, "_albumArtStatusTextBox").Text);
             Assert.False(Ui.Get<Button>(form, "_applyButton").Enabled);
         }
@@ -376,7 +376,7 @@ namespace MusicSafe.Tests
             _device.AddTrack("Short", "The Testers", "Blank Album", 1);
             _device.AddTrack("Longer", "The Testers", "Blank Album", 3);
             MainForm form = _device.OpenMainForm();
-            Timer timer = Ui.Get<Timer>(form, "timer1");
+            Timer timer = Ui.Get<Timer>(form, "_playbackTimer");
             Ui.Select(Tracks(form), 1);
             Ui.Call(form, "_playButton_Click");
             Ui.Call(form, "_pauseButton_Click");
@@ -407,14 +407,14 @@ namespace MusicSafe.Tests
                 Ui.Call(form, "_playButton_Click");
                 Assert.Equal(new[] { "Format of file not suited for playback." }, dialogs.Seen.ToArray());
             }
-            Assert.False(Ui.Get<Timer>(form, "timer1").Enabled);
+            Assert.False(Ui.Get<Timer>(form, "_playbackTimer").Enabled);
         }
 
         [Fact]
         public void HidePlaylistsButtonCollapsesAndRestoresThePlaylistPane()
         {
             MainForm form = _device.OpenMainForm();
-            SplitContainer split = Ui.Get<SplitContainer>(form, "splitContainer1");
+            SplitContainer split = Ui.Get<SplitContainer>(form, "_playlistSplitContainer");
 
             int distance = split.SplitterDistance;
 
