@@ -580,31 +580,31 @@ namespace MusicSafe
 		/// Joins the subitems of the first selected item with commas, for example
 		/// "Title,Artist,Album,42". Returns "" when nothing is selected.
 		/// </summary>
-		public string GetItemText(ListView LVIEW)
+		public string GetItemText(ListView listView)
 		{
-			var ItemsSelected = LVIEW.SelectedIndices.Count;
-			if (ItemsSelected <= 0)
+			var selectedCount = listView.SelectedIndices.Count;
+			if (selectedCount <= 0)
 				return "";
 
 			//Item(s) are selected...
 			//Create an enumerator to easily loop through the SelectedItems collection
-			var selectedIname = LVIEW.SelectedItems.GetEnumerator();
+			var selectedItems = listView.SelectedItems.GetEnumerator();
 
 			//Retrieve the first item
-			selectedIname.MoveNext();
-			var LVI = (ListViewItem) selectedIname.Current;
-			var strTextX = "";
+			selectedItems.MoveNext();
+			var item = (ListViewItem) selectedItems.Current;
+			var text = "";
 
 			//Iterate through the subitems of this item
 			//And get the text value of each subitem
-			for (var Col = 0; Col < LVI.SubItems.Count; Col++)
+			for (var column = 0; column < item.SubItems.Count; column++)
 			{
-				strTextX = strTextX + LVI.SubItems[Col].Text + ",";
+				text = text + item.SubItems[column].Text + ",";
 			}
 			// SubItems always holds at least the item text, so a trailing comma is always there to
 			// strip.
-			strTextX = strTextX.Substring(0, strTextX.Length - 1);
-			return strTextX;
+			text = text.Substring(0, text.Length - 1);
+			return text;
 		}
 
 		private void MainForm_FormClosing(object sender, FormClosingEventArgs e)

@@ -743,37 +743,37 @@ namespace MusicSafe
                     // A three-letter pattern such as "*.mp3" also matches longer extensions that start
                     // with it, such as ".mp3x". With AllDirectories, one unreadable subfolder makes
                     // the whole call throw.
-                    foreach (string files in Directory.GetFiles(_explorerTree.SelectedPath, "*.mp3", SearchOption.AllDirectories))
-                        ListOfSongs.Add(files);
+                    foreach (string file in Directory.GetFiles(_explorerTree.SelectedPath, "*.mp3", SearchOption.AllDirectories))
+                        ListOfSongs.Add(file);
 
-                    foreach (string files in Directory.GetFiles(_explorerTree.SelectedPath, "*.m4a", SearchOption.AllDirectories))
-                        ListOfSongs.Add(files);
+                    foreach (string file in Directory.GetFiles(_explorerTree.SelectedPath, "*.m4a", SearchOption.AllDirectories))
+                        ListOfSongs.Add(file);
 
-                    foreach (string files in Directory.GetFiles(_explorerTree.SelectedPath, "*.m4v", SearchOption.AllDirectories))
-                        ListOfSongs.Add(files);
+                    foreach (string file in Directory.GetFiles(_explorerTree.SelectedPath, "*.m4v", SearchOption.AllDirectories))
+                        ListOfSongs.Add(file);
 
-                    foreach (string files in Directory.GetFiles(_explorerTree.SelectedPath, "*.mp4", SearchOption.AllDirectories))
-                        ListOfSongs.Add(files);
+                    foreach (string file in Directory.GetFiles(_explorerTree.SelectedPath, "*.mp4", SearchOption.AllDirectories))
+                        ListOfSongs.Add(file);
 
-                    foreach (string files in Directory.GetFiles(_explorerTree.SelectedPath, "*.wav", SearchOption.AllDirectories))
-                        ListOfSongs.Add(files);
+                    foreach (string file in Directory.GetFiles(_explorerTree.SelectedPath, "*.wav", SearchOption.AllDirectories))
+                        ListOfSongs.Add(file);
                    }
                 else
                 {
-                    foreach (string files in Directory.GetFiles(_explorerTree.SelectedPath, "*.mp3", SearchOption.TopDirectoryOnly))
-                        ListOfSongs.Add(files);
+                    foreach (string file in Directory.GetFiles(_explorerTree.SelectedPath, "*.mp3", SearchOption.TopDirectoryOnly))
+                        ListOfSongs.Add(file);
 
-                    foreach (string files in Directory.GetFiles(_explorerTree.SelectedPath, "*.m4a", SearchOption.TopDirectoryOnly))
-                        ListOfSongs.Add(files);
+                    foreach (string file in Directory.GetFiles(_explorerTree.SelectedPath, "*.m4a", SearchOption.TopDirectoryOnly))
+                        ListOfSongs.Add(file);
 
-                    foreach (string files in Directory.GetFiles(_explorerTree.SelectedPath, "*.m4v", SearchOption.TopDirectoryOnly))
-                        ListOfSongs.Add(files);
+                    foreach (string file in Directory.GetFiles(_explorerTree.SelectedPath, "*.m4v", SearchOption.TopDirectoryOnly))
+                        ListOfSongs.Add(file);
 
-                    foreach (string files in Directory.GetFiles(_explorerTree.SelectedPath, "*.mp4", SearchOption.TopDirectoryOnly))
-                        ListOfSongs.Add(files);
+                    foreach (string file in Directory.GetFiles(_explorerTree.SelectedPath, "*.mp4", SearchOption.TopDirectoryOnly))
+                        ListOfSongs.Add(file);
 
-                    foreach (string files in Directory.GetFiles(_explorerTree.SelectedPath, "*.wav", SearchOption.TopDirectoryOnly))
-                        ListOfSongs.Add(files);
+                    foreach (string file in Directory.GetFiles(_explorerTree.SelectedPath, "*.wav", SearchOption.TopDirectoryOnly))
+                        ListOfSongs.Add(file);
                 }
             }
             catch (UnauthorizedAccessException exc)
