@@ -61,7 +61,7 @@ namespace MusicSafe
 
 		private void _addFilesButton_Click(object sender, EventArgs e)
 		{
-			MP3Info mp3 = new MP3Info();
+			MP3Info mp3;
 			// A refused earlier pass left its tracks here; each pass queues the list anew.
 			_newTrackList.Clear();
 			foreach (ListViewItem item in _filesToAddListView.Items)
@@ -259,7 +259,7 @@ namespace MusicSafe
                             foreach (var track in Program._iPod.Tracks)
                             {
                                 // Bytes to megabytes: 5,242,880 bytes adds 5.00.
-                                _backupMB += (float)track.FileSize.ByteCount / 1024.0f / 1024.0f;
+                                _backupMB += track.FileSize.ByteCount / 1024.0f / 1024.0f;
                             }
                             _selectedSizeLabel.Text = _backupMB.ToString("0.00") + " MB";
                             break;
@@ -407,8 +407,7 @@ namespace MusicSafe
 			if (_restoreListView.SelectedItems.Count > 0)
 			{
 				var selectedItem = _restoreListView.SelectedItems[0];
-				var backups = new FileInfo[IPodBackup.NumberBackupsToKeep];
-				backups = IPodBackup.GetBackups(Program._iPod);
+				var backups = IPodBackup.GetBackups(Program._iPod);
 				if (backups != null)
 				{
 					foreach (var info in backups)
@@ -556,10 +555,9 @@ namespace MusicSafe
 				var playlist = Program._iPod.Playlists.GetPlaylistByName((string) _playlistComboBox.SelectedItem);
 				foreach (ListViewItem item in _iPodTrackListView.SelectedItems)
 				{
-					var item2 = new ListViewItem();
 					// A ListViewItem can belong to only one ListView, so a clone is added and the
 					// row stays in the track list.
-					item2 = (ListViewItem) item.Clone();
+					var item2 = (ListViewItem) item.Clone();
 					var track = Program._iPod.Tracks.FindById(Convert.ToInt32(item.SubItems[3].Text));
 					playlist.AddTrack(track);
 					// The row is shown only once its track is in the playlist.

@@ -105,7 +105,7 @@ namespace MusicSafe
             _backupListView.Items.Clear();
 
             // Reset Display
-            _backupMB = ((float)0);
+            _backupMB = 0;
             _selectedSizeLabel.Text = "0.00 MB";
         }
 
@@ -288,7 +288,7 @@ namespace MusicSafe
                         _albumPlayingLabel.Text = t.Album;
                         _trackDurationLabel.Text = t.Length.ToString();
                         _trackArtworkPictureBox.Image = null;
-                        _trackArtworkPictureBox.Image = (Image)t.Artwork[0].LoadFromFile();
+                        _trackArtworkPictureBox.Image = t.Artwork[0].LoadFromFile();
                     }
                     catch (Exception ex)
                     {
@@ -559,8 +559,7 @@ namespace MusicSafe
                                 // or spacing finds nothing.
                                 if (track.Title == _searchContentsComboBox.SelectedItem as string)
                                 {
-                                        ListViewItem item = new ListViewItem();
-                                        item = _iPodTrackListView.Items.Add(track.Title);
+                                        ListViewItem item = _iPodTrackListView.Items.Add(track.Title);
                                         item.SubItems.Add(track.Artist);
                                         item.SubItems.Add(track.Album);
                                         // Column order is Title, Artist, Album, Id. The selection
@@ -576,8 +575,7 @@ namespace MusicSafe
                         {
                             if (track.Album == _searchContentsComboBox.SelectedItem as string)
                             {
-                                ListViewItem item = new ListViewItem();
-                                item = _iPodTrackListView.Items.Add(track.Title);
+                                ListViewItem item = _iPodTrackListView.Items.Add(track.Title);
                                 item.SubItems.Add(track.Artist);
                                 item.SubItems.Add(track.Album);
                                 item.SubItems.Add(Convert.ToString(track.Id));
@@ -591,8 +589,7 @@ namespace MusicSafe
                             if (track.Artist == _searchContentsComboBox.SelectedItem as string)
                             {
 
-                                ListViewItem item = new ListViewItem();
-                                item = _iPodTrackListView.Items.Add(track.Title);
+                                ListViewItem item = _iPodTrackListView.Items.Add(track.Title);
                                 item.SubItems.Add(track.Artist);
                                 item.SubItems.Add(track.Album);
                                 item.SubItems.Add(Convert.ToString(track.Id));
@@ -623,10 +620,9 @@ namespace MusicSafe
             // matches, and that value clears the selection.
             if (searchstr.Length > 1)
             {
-                int x = this._searchContentsComboBox.FindString(this.searchstr);
                 // Setting the index raises SelectedIndexChanged, which rebuilds the track list for
                 // the match.
-                _searchContentsComboBox.SelectedIndex = x;
+                _searchContentsComboBox.SelectedIndex = this._searchContentsComboBox.FindString(this.searchstr);
             }
         }
 

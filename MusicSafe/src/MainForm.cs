@@ -778,8 +778,7 @@ namespace MusicSafe
 			if(pl != null)
 			{
 				ListViewItem item;
-				IEnumerable<SharePodLib.Parsers.iTunesDB.Track> temp = pl.Tracks();
-				foreach(SharePodLib.Parsers.iTunesDB.Track track in temp)
+				foreach(SharePodLib.Parsers.iTunesDB.Track track in pl.Tracks())
 				{
 					item = _playlistListView.Items.Add(track.Title);
 					item.SubItems.Add(track.Artist);
@@ -811,8 +810,7 @@ namespace MusicSafe
 		{
 			//load the backup restore points in the restore points listview, in place of any listed before
 			_restoreListView.Items.Clear();
-			FileInfo[] fi = new FileInfo[IPodBackup.NumberBackupsToKeep];
-			fi = IPodBackup.GetBackups(Program._iPod);
+			FileInfo[] fi = IPodBackup.GetBackups(Program._iPod);
 			if (fi != null)
 			{
 				foreach (FileInfo f in fi)

@@ -97,10 +97,7 @@ namespace ZenroVex.Yamo.Core
 			StreamReader reader = new StreamReader(filename);
 			try
 			{
-				Options options = null;
-				options = (Options) serializer.Deserialize(reader);
-				
-				return options;
+				return (Options) serializer.Deserialize(reader);
 			}
 			catch(Exception)
 			{
