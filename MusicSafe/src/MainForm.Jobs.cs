@@ -221,14 +221,13 @@ namespace MusicSafe
                     _sourceListView.Items.Clear();
                     _backupListView.Items.Clear();
                     _selectedSizeLabel.Text = "0.00 MB";
-                    var option = (string)_backupTypeComboBox.SelectedItem;
-                    var index = _backupTypeComboBox.SelectedIndex;
+                    var index = (BackupOrder) _backupTypeComboBox.SelectedIndex;
 
-                    // The combo index decides the source: 0 album, 1 artist, 2 playlist, 3 whole
-                    // device. _beginBackupButton_Click uses the same mapping.
+                    // The combo index, read as a BackupOrder, decides the source.
+                    // _beginBackupButton_Click uses the same mapping.
                     switch (index)
                     {
-                        case 0:
+                        case BackupOrder.Album:
                             EnableBackupControls();
                             foreach (var album in _albums)
                             {
@@ -240,7 +239,7 @@ namespace MusicSafe
                                 }
                             }
                             break;
-                        case 1:
+                        case BackupOrder.Artist:
                             EnableBackupControls();
                             foreach (var artist in _artists)
                             {
@@ -252,7 +251,7 @@ namespace MusicSafe
                             break;
                         // A whole-device backup needs no selection, so the pick controls are
                         // disabled and only the total size is shown.
-                        case 3:
+                        case BackupOrder.EntireIpod:
                             _backupListView.Items.Clear();
                             DisableBackupControls();
                             _backupMB = 0;
@@ -263,7 +262,7 @@ namespace MusicSafe
                             }
                             _selectedSizeLabel.Text = _backupMB.ToString("0.00") + " MB";
                             break;
-                        case 2:
+                        case BackupOrder.Playlists:
                             EnableBackupControls();
                             foreach (var playlist in Program._iPod.Playlists)
                             {
@@ -296,10 +295,10 @@ namespace MusicSafe
 		private void _beginBackupButton_Click(object sender, EventArgs e)
 		{
 			_trackList.Clear();
-			var index = _backupTypeComboBox.SelectedIndex;
+			var index = (BackupOrder) _backupTypeComboBox.SelectedIndex;
 			switch (index)
 			{
-				case 0:
+				case BackupOrder.Album:
 					// Album, artist and playlist backups do nothing when no item has been picked.
 					if (_backupListView.Items.Count == 0)
 						return;
@@ -316,7 +315,7 @@ namespace MusicSafe
 						} // foreach
 					} // foreach
 					break;
-				case 1:
+				case BackupOrder.Artist:
 					if (_backupListView.Items.Count == 0)
 						return;
 					foreach (ListViewItem lvitem in _backupListView.Items)
@@ -331,13 +330,13 @@ namespace MusicSafe
 					} // foreach
 					break;
 
-				case 3:
+				case BackupOrder.EntireIpod:
 					foreach (var track in Program._iPod.Tracks)
 					{
 						_trackList.Add(track);
 					}
 					break;
-				case 2:
+				case BackupOrder.Playlists:
 					if (_backupListView.Items.Count == 0)
 						return;
 					foreach (ListViewItem lvitem in _backupListView.Items)
