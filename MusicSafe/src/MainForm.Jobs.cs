@@ -665,10 +665,7 @@ namespace MusicSafe
 
 		private void _clearListButton_Click(object sender, EventArgs e)
 		{
-			foreach (ListViewItem item in _filesToAddListView.Items)
-			{
-				item.Remove();
-			}
+			_filesToAddListView.Items.Clear();
 			_filesSizeLabel.Text = "0";
 		}
 

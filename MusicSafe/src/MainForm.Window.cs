@@ -642,7 +642,7 @@ namespace MusicSafe
             bool exists = false;
             // Items in the file list box are bare names, so the folder path is prefixed to build
             // the full path stored and compared.
-            string path = _explorerTree.SelectedPath + "\\";
+            string path = _explorerTree.SelectedPath + Path.DirectorySeparatorChar;
 
             foreach (string item in _fileListBox.SelectedItems)
             {

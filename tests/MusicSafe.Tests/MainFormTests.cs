@@ -175,6 +175,15 @@ namespace MusicSafe.Tests
             FileListBox files = Ui.Get<FileListBox>(form, "_fileListBox");
             ListView toAdd = Ui.Get<ListView>(form, "_filesToAddListView");
             files.SetSelected(files.Items.IndexOf("Unpicked.mp3"), true);
+            files.SetSelected(files.Items.IndexOf("Fresh.mp3"), true);
+            Ui.Call(form, "_addSelectedFilesButton_Click");
+            Ui.Call(form, "_clearListButton_Click");
+            Assert.Empty(toAdd.Items);
+            Ui.Call(form, "_addFilesButton_Click");
+            Assert.Empty(Program._iPod.Tracks);
+
+            files.ClearSelected();
+            files.SetSelected(files.Items.IndexOf("Unpicked.mp3"), true);
             Ui.Call(form, "_addSelectedFilesButton_Click");
             Ui.Select(toAdd, 0);
             Ui.Call(form, "removeFileFromListToolStripMenuItem_Click");
@@ -183,13 +192,15 @@ namespace MusicSafe.Tests
             files.ClearSelected();
             files.SetSelected(files.Items.IndexOf("Fresh.mp3"), true);
             Ui.Call(form, "_addSelectedFilesButton_Click");
+            Ui.Call(form, "_addWholeFolderButton_Click");
+            Assert.Equal(2, toAdd.Items.Count);
             Ui.Call(form, "_addFilesButton_Click");
 
-            Track fresh = Program._iPod.Tracks.Single();
+            Track fresh = Program._iPod.Tracks.Single(t => t.Title == "Fresh");
             Assert.Equal(new[] { "Fresh", "New Band", "First Record" }, new[] { fresh.Title, fresh.Artist, fresh.Album });
             Assert.Equal(2000u, fresh.Length);
             Assert.True(File.Exists(Program._iPod.DriveLetter + fresh.FilePath));
-            Assert.Equal(new[] { "Fresh" }, Ui.Texts(Tracks(form)));
+            Assert.Equal(new[] { "Fresh", "Unpicked" }, Ui.Texts(Tracks(form)).OrderBy(t => t));
             Assert.Empty(toAdd.Items);
         }
 
